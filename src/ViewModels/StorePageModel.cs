@@ -1,0 +1,31 @@
+using System;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using ralnelia.ViewModels.Base;
+using Xamarin.Forms;
+
+namespace ralnelia.ViewModels
+{
+    public class StorePageModel : BaseViewModel, IHandleViewAppearing, IHandleViewDisappearing
+    {
+        /// <summary>
+        /// OpenMenuAsync is async void, so any exception from the navigation service is not caught
+        /// here.
+        /// </summary>
+        public ICommand OpenMenuCommand => new Command(() => OpenMenuAsync());
+        private async void OpenMenuAsync()
+        {
+            await NavigationService.OpenNavigationMenuAsync();
+        }
+
+        public Task OnViewAppearingAsync(VisualElement view)
+        {
+            return Task.FromResult(true);
+        }
+
+        public Task OnViewDisappearingAsync(VisualElement view)
+        {
+            return Task.FromResult(true);
+        }
+    }
+}
