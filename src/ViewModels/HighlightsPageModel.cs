@@ -8,6 +8,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using ralnelia.Models;
+using ralnelia.Services.Dialog;
 using ralnelia.Services.Logging;
 using ralnelia.Services.User;
 using ralnelia.ViewModels.Base;
@@ -192,21 +193,82 @@ namespace ralnelia.ViewModels
             bool isbadwordFree = await ValidateHighlightAsync(0, _settingsService.UserId, "Video");
             if (isbadwordFree)
             {
+                var result = new PersonHighlightItem()
+                {
+                    MediaType = "Video",
+                    CommandType = "AddChallenge"
+                };
 
+                if (await PickMediaAsync(result, DialogService))
+                {
+                    //Submit it for now.  Give them a chance to change by opening up the popup.
+                    await PopupNavigation.Instance.PushAsync(new ralnelia.Views.PopupMenu.ChallengePopup(result), true);
+                }
+            }
+
+        }
+
+        private async Task PickPhotoAsync()
+        {
+            var result = new PersonHighlightItem()
+            {
+                MediaType = "Image",
+                CommandType = "AddChallenge"
+            };
+
+            if (await PickMediaAsync(result, DialogService))
+            {
+                //Submit it for now.  Give them a chance to change by opening up the popup.
+                await PopupNavigation.Instance.PushAsync(new ralnelia.Views.PopupMenu.ChallengePopup(result), true);
+            }
+
+        }
+
+        /// <summary>
+        /// Picks a video when the item's MediaType is "Video", else a photo, and fills the item's
+        /// MediaObject and MediaFileName; false when nothing was picked or the pick was refused.
+        /// UpdatePageModel uses it too.
+        /// </summary>
+        internal static async Task<bool> PickMediaAsync(PersonHighlightItem item, IDialogService dialogService)
+        {
+            MediaFile file;
+            if (item.MediaType == "Video")
+            {
                 if (!CrossMedia.Current.IsPickVideoSupported)
                 {
-                    await DialogService.ShowAlertAsync("Videos not supported", "Permission not granted to videos", "OK");
-                    return;
+                    await dialogService.ShowAlertAsync("Videos not supported", "Permission not granted to videos", "OK");
+                    return false;
                 }
-                MediaFile file = await CrossMedia.Current.PickVideoAsync();
-
-                if (file == null)
+                file = await CrossMedia.Current.PickVideoAsync();
+            }
+            else
+            {
+                if (!CrossMedia.Current.IsPickPhotoSupported)
                 {
-                    return;
+
+                    await dialogService.ShowAlertAsync("Image type not supported", "Image not uploaded", "OK");
+                    return false;
                 }
 
-                var filename = file.Path;
+                // Photos are scaled to 90 percent and saved at 92 percent JPEG quality; unlike videos,
+                // they get no size check.
+                file = await CrossMedia.Current.PickPhotoAsync(new Plugin.Media.Abstractions.PickMediaOptions()
+                {
+                    PhotoSize = PhotoSize.Custom,
+                    CustomPhotoSize = 90,
+                    CompressionQuality = 92
+                });
+            }
 
+            if (file == null)
+            {
+                return false;
+            }
+
+            var filename = file.Path;
+
+            if (item.MediaType == "Video")
+            {
                 var content = new FileInfo(filename);
 
                 // Byte limit is 50,000,000, raised to 100,000,000 on Android.
@@ -219,68 +281,19 @@ namespace ralnelia.ViewModels
 
                 if (content.Length > videoMaxSize)
                 {
-                    await DialogService.ShowAlertAsync("ralneLia recommends videos that are 24 seconds or shorter.", "Shot clock violation!", "OK");
+                    await dialogService.ShowAlertAsync("ralneLia recommends videos that are 24 seconds or shorter.", "Shot clock violation!", "OK");
 
-                    return;
+                    return false;
                 }
-
-                var result = new PersonHighlightItem()
-                {
-                    MediaObject = filename,
-                    MediaFileName = Path.GetFileName(filename),
-                    MediaType = "Video",
-                    CommandType = "AddChallenge"
-                };
-
-
-                // Only the path is kept in the item, so the MediaFile can be disposed before the
-                // popup opens.
-                file.Dispose();
-                //Submit it for now.  Give them a chance to change by opening up the popup.
-
-                await PopupNavigation.Instance.PushAsync(new ralnelia.Views.PopupMenu.ChallengePopup(result), true);
             }
 
-        }
+            item.MediaObject = filename;
+            item.MediaFileName = Path.GetFileName(filename);
 
-
-
-        private async Task PickPhotoAsync()
-        {
-            if (!CrossMedia.Current.IsPickPhotoSupported)
-            {
-
-                await DialogService.ShowAlertAsync("Image type not supported", "Image not uploaded", "OK");
-                return;
-            }
-
-            // Photos are scaled to 90 percent and saved at 92 percent JPEG quality; unlike videos,
-            // they get no size check.
-            MediaFile file = await CrossMedia.Current.PickPhotoAsync(new Plugin.Media.Abstractions.PickMediaOptions()
-            {
-                PhotoSize = PhotoSize.Custom,
-                CustomPhotoSize = 90,
-                CompressionQuality = 92
-            });
-
-            if (file == null)
-            {
-                return;
-            }
-
-            var filename = file.Path;
-            var result = new PersonHighlightItem()
-            {
-                MediaObject = filename,
-                MediaFileName = Path.GetFileName(filename),
-                MediaType = "Image",
-                CommandType = "AddChallenge"
-            };
-
+            // Only the path is kept in the item, so the MediaFile can be disposed before the
+            // popup opens.
             file.Dispose();
-            //Submit it for now.  Give them a chance to change by opening up the popup.
-            await PopupNavigation.Instance.PushAsync(new ralnelia.Views.PopupMenu.ChallengePopup(result), true);
-
+            return true;
         }
 
 

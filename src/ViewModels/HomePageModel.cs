@@ -3,10 +3,9 @@ using Plugin.Media.Abstractions;
 using Plugin.Settings;
 using Rg.Plugins.Popup.Pages;
 using System.Threading.Tasks;
+using System.Windows.Input;
 using ralnelia.Helper;
 using ralnelia.Models;
-using ralnelia.Services.Challenges;
-using ralnelia.Services.FaqItems;
 using ralnelia.Services.Logging;
 using ralnelia.Services.Settings;
 using ralnelia.Services.User;
@@ -36,6 +35,19 @@ namespace ralnelia.ViewModels
                 MessagingCenter.Send<HomePageModel, int>(this, "ChangeTab", tabIndex);
             }
             return base.InitializeAsync(navigationData);
+        }
+
+        public ICommand OpenNotificationsCommand => new AsyncCommand(OpenNotificationsAsync);
+        public ICommand OpenMoreCommand => new AsyncCommand(OpenMoreAsync);
+
+        private async Task OpenNotificationsAsync()
+        {
+            await NavigationService.NavigateToAsync<NotificationsPageModel>();
+        }
+
+        private async Task OpenMoreAsync()
+        {
+            await NavigationService.NavigateToAsync<MorePageModel>();
         }
 
         public Task OnViewAppearingAsync(VisualElement view)

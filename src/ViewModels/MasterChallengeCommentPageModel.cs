@@ -231,5 +231,15 @@ namespace ralnelia.ViewModels
                 await HideLoaderAsync();
             }
         }
+
+        public Task OnViewAppearingAsync(VisualElement view)
+        {
+            return Task.FromResult(true);
+        }
+
+        public Task OnViewDisappearingAsync(VisualElement view)
+        {
+            return Task.FromResult(true);
+        }
     }
 }

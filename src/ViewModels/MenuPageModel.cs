@@ -13,7 +13,6 @@ using ralnelia.Services.Settings;
 using ralnelia.Services.User;
 using ralnelia.ViewModels.Base;
 using Xamarin.Forms;
-using static Ralnelia.MobileApp.Droid.AndroidCircleImage;
 using rg = Rg.Plugins.Popup.Services;
 using v = ralnelia.Views.PopupMenu;
 using ralnelia.Views;
@@ -22,10 +21,7 @@ using Plugin.Media;
 using Plugin.Media.Abstractions;
 using Xamarin.Essentials;
 using System.Net.Http;
-using Xamarin.Auth;
 using FFImageLoading;
-using Microsoft.AppCenter.Analytics;
-using Microsoft.AppCenter.Crashes;
 
 namespace ralnelia.ViewModels
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Ralnelia.MobileApp.Droid;
 using ralnelia.Models;
 using ralnelia.Services.Logging;
 using ralnelia.Services.Navigation;

@@ -9,17 +9,14 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Xamarin.Auth;
 using Xamarin.Forms;
 using ralnelia.Extensions;
 using ralnelia.Models;
 using ralnelia.Services.Logging;
-using ralnelia.Services.Media;
 using ralnelia.Services.Navigation;
 using ralnelia.Services.Settings;
 using ralnelia.Services.User;
 using ralnelia.ViewModels.Base;
-using ralnelia.ViewModels.Popups;
 using ralnelia.Views;
 
 namespace ralnelia.ViewModels

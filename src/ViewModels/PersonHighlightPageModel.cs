@@ -1,4 +1,3 @@
-using Microsoft.AppCenter.Crashes;
 using Plugin.Media;
 using Rg.Plugins.Popup.Services;
 using System;
@@ -12,7 +11,6 @@ using ralnelia.Services.Settings;
 using ralnelia.Services.User;
 using ralnelia.ViewModels.Base;
 using Xamarin.Forms;
-using static ralnelia.Helpers.SmartList;
 using ValidatableObject = ralnelia.Validations.ValidatableObject<string>;
 
 namespace ralnelia.ViewModels

@@ -1,4 +1,3 @@
-using Microsoft.AppCenter.Crashes;
 using Plugin.Settings;
 using Plugin.Settings.Abstractions;
 using Rg.Plugins.Popup.Services;
@@ -8,15 +7,11 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using ralnelia.Models;
-using ralnelia.Services.Boost;
-using ralnelia.Services.GamePlay;
 using ralnelia.Services.Logging;
 using ralnelia.Services.Settings;
-using ralnelia.Services.RALNELIA;
 using ralnelia.Services.User;
 using ralnelia.ViewModels.Base;
 using Xamarin.Forms;
-using static ralnelia.Helpers.SmartList;
 
 namespace ralnelia.ViewModels
 {

@@ -140,7 +140,7 @@ namespace ralnelia.ViewModels
                     await PopupNavigation.Instance.PushAsync(page: new MainLoader());
                     // The type is always sent as "png", whatever format the picked file actually
                     // has.
-                    await _userService.PersonCardImageUploadAsync(str: imageSoure, iMGType: "png");
+                    await _userService.PersonCardImageUploadAsync(image: imageSoure, extension: "png");
                     // The new URL is read back from the server profile rather than built locally,
                     // so CardUrl always matches what the server stored.
                     var response = await _userService.GetPersonAsync();
@@ -321,7 +321,7 @@ namespace ralnelia.ViewModels
                 lstActions = new List<string> { "Upload Image", "Download ralneLia Card", "Share ralneLia Card" };
             }
             string result = await DialogService.SelectActionAsync(title: "ralneLia CARD",
-                message: "", lstActions);
+                message: "", options: lstActions);
             if (result != null)
             {
                 // The cases must match the menu labels exactly; a label with no matching case does

@@ -511,7 +511,7 @@ namespace ralnelia.ViewModels
                     // The old avatar is cleared from the cache before the upload, so a server URL
                     // that stays the same still shows the new image.
                     await CachedImage.InvalidateCache(Person.AvatarUrl, FFImageLoading.Cache.CacheType.All, true);
-                    await _userService.PersonAvatarUploadAsync(str: imageSoure, iMGType: "png");
+                    await _userService.PersonAvatarUploadAsync(image: imageSoure, extension: "png");
                     // Replaces Person entirely. The Selected* fields are not refreshed from it.
                     Person = await _userService.GetPersonAsync();
                     await HideLoaderAsync();
@@ -539,7 +539,7 @@ namespace ralnelia.ViewModels
         {
             List<string> lstActions = new List<string> { "Save" };
             string result = await DialogService.SelectActionAsync(title: "PROFILE",
-                message: "", lstActions);
+                message: "", options: lstActions);
             if (result != null)
             {
                 switch (result)
@@ -580,7 +580,7 @@ namespace ralnelia.ViewModels
                     Person.BirthYear = BirthYearInt;
                     Person.MentorType = selectedMentorType;
                     await PopupNavigation.Instance.PushAsync(page: new MainLoader());
-                    await _userService.PersonUpSertAsync(request: Person);
+                    await _userService.PersonUpSertAsync(item: Person);
                     Person = await _userService.GetPersonAsync();
                     // The card image is cleared from the cache after the save, presumably because
                     // saved profile fields can change the card. This uses the URL returned after
@@ -634,7 +634,7 @@ namespace ralnelia.ViewModels
             if (HASUNSAVEDCHANGES)
             {
                 HASUNSAVEDCHANGES = false;
-                bool result1 = await DialogService.ShowConfirmAsync(message: "Save changes?", title: "", ok: "Yes", cancel: "No");
+                bool result1 = await DialogService.ShowConfirmAsync(message: "Save changes?", title: "", okLabel: "Yes", cancelLabel: "No");
                 if (result1)
                 {
                     await SaveOptionAsync();

@@ -18,6 +18,19 @@ namespace ralnelia.ViewModels
             await NavigationService.OpenNavigationMenuAsync();
         }
 
+        public ICommand OpenSubscriptionBallerCommand => new AsyncCommand(OpenSubscriptionBallerAsync);
+        public ICommand OpenSubscriptionPlayerCommand => new AsyncCommand(OpenSubscriptionPlayerAsync);
+
+        private async Task OpenSubscriptionBallerAsync()
+        {
+            await NavigationService.NavigateToAsync<SubscriptionBallerPageModel>();
+        }
+
+        private async Task OpenSubscriptionPlayerAsync()
+        {
+            await NavigationService.NavigateToAsync<SubscriptionPlayerPageModel>();
+        }
+
         public Task OnViewAppearingAsync(VisualElement view)
         {
             return Task.FromResult(true);

@@ -1,6 +1,5 @@
 using System.Threading.Tasks;
 using Rg.Plugins.Popup.Services;
-using ralnelia.Services.Video;
 using ralnelia.VideoLibrary;
 using ralnelia.ViewModels.Base;
 using Xamarin.Essentials;

@@ -1,4 +1,3 @@
-using ralnelia.Helpers;
 using ralnelia.Models;
 using ralnelia.ViewModels;
 using ralnelia.ViewModels.Base;

@@ -1,6 +1,5 @@
 using System;
 using Rg.Plugins.Popup.Extensions;
-using ralnelia.Popups.PopModels;
 using ralnelia.ViewModels;
 using Xamarin.Forms;
 

@@ -1,5 +1,8 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
+
+[assembly: ExportRenderer(typeof(ralnelia.Renderer.TransparentEntry), typeof(ralnelia.Droid.Renderer.TransparentEntryRenderer))]
+
 namespace ralnelia.Droid.Renderer
 {
     public class TransparentEntryRenderer : EntryRenderer

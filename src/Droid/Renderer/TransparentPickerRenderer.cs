@@ -6,6 +6,8 @@ using Xamarin.Forms.Platform.Android;
 using ralnelia.Droid.Renderer;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
 
+[assembly: ExportRenderer(typeof(Picker), typeof(TransparentPickerRenderer))]
+
 namespace ralnelia.Droid.Renderer
 {
     public class TransparentPickerRenderer : PickerRenderer

@@ -32,7 +32,7 @@ namespace ralnelia.Services.User
 
         Task<string> PersonAvatarUploadAsync(string image, string extension);
 
-        Task<IEnumerable<LookupItem>> GetLookupItemsAsync(string lookupKey);
+        Task<IEnumerable<LookupItem>> GetLookupItemsAsync(string lookupType);
         Task<string> PersonBallingExperienceUpSertAsync(PersonBallingExperienceItem item);
         /// <summary>
         /// The id is an int here but a long in GetPersonBallingExperienceAsync, so a long id needs

@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 using ralnelia.Models;
 using ralnelia.ViewModels;
 using Rg.Plugins.Popup.Services;
-using Microsoft.AppCenter.Crashes;
 
 namespace ralnelia.Views.PopupMenu
 {

@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace ralnelia.Resources
+{
+    public partial class RobotoFont : ResourceDictionary
+    {
+        public RobotoFont()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace ralnelia.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class MasterChallengeUpdatePage : ContentPage
+    {
+        public MasterChallengeUpdatePage()
+        {
+            // Builds the compiled XAML, which also sets ViewModelLocator.AutoWireViewModel on this
+            // page.
+            InitializeComponent();
+        }
+    }
+}
