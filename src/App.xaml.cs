@@ -1,7 +1,9 @@
 using System;
+using System.Net.Http;
 using Com.OneSignal;
 using MonkeyCache.FileStore;
 using ralnelia.Models;
+using ralnelia.Services.Logging;
 using ralnelia.Services.Navigation;
 using ralnelia.Services.User;
 using ralnelia.ViewModels;
@@ -38,7 +40,15 @@ namespace ralnelia
         /// </summary>
         private async void Start()
         {
-            await ViewModelLocator.Resolve<INavigationService>().NavigateToAsync<ExtendedSplashPageModel>();
+            try
+            {
+                await ViewModelLocator.Resolve<INavigationService>().NavigateToAsync<ExtendedSplashPageModel>();
+            }
+            catch (HttpRequestException ex)
+            {
+                // The request service has shown NetworkErrorPopup; the splash page stays.
+                ViewModelLocator.Resolve<ILogService>().LogError(ex, "App-Start", "");
+            }
         }
 
         /// <summary>

@@ -48,6 +48,15 @@ namespace ralnelia.ViewModels
             }
         }
 
+        /// <summary>
+        /// The splash page's loader is still up when login opens after it, as MainPageModel
+        /// finds it too.
+        /// </summary>
+        public override Task InitializeAsync(object navigationData)
+        {
+            return HideLoaderAsync();
+        }
+
         public ICommand ValidateEmailCommand => new Command(() => ValidateEmail());
         public ICommand ValidatePasswordCommand => new Command(() => ValidatePassword());
         public ICommand SignInCommand => new AsyncCommand(SignInAsync);

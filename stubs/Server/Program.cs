@@ -86,7 +86,7 @@ namespace Server
             Post<PersonItem>("User", "PersonUpSert", (b, me) => _store.PersonUpSert(me, b));
             Post<Args>("User", "PersonAvatarUpload", (b, me) => _store.PersonAvatarUpload(me, b.Image, b.Extension));
             Post<Args>("User", "PersonCardImageUpload", (b, me) => _store.PersonCardImageUpload(me, b.Image, b.Extension));
-            Get("User", "GetLookupItems", (q, me) => _store.GetLookupItems(Text(q, "lookupKey")), open: true);
+            Get("User", "GetLookupItems", (q, me) => _store.GetLookupItems(Text(q, "lookupType")), open: true);
             Post<PersonBallingExperienceItem>("User", "PersonBallingExperienceUpSert", (b, me) => _store.PersonBallingExperienceUpSert(me, b));
             Post<Args>("User", "PersonBallingExperienceDelete", (b, me) => _store.PersonBallingExperienceDelete(me, b.PersonBallingExperieceId));
             Get("User", "GetPersonBallingExperiences", (q, me) => _store.GetPersonBallingExperiences(Text(q, "mateUserId") ?? me));

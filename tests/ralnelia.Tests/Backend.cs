@@ -1,0 +1,108 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Threading;
+using Host;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ralnelia.Tests
+{
+    /// <summary>
+    /// The back-end stand-in and, where the start command installed it, Azurite, each on a free
+    /// loopback port with its data in a new folder; one for the whole test run.
+    /// </summary>
+    public sealed class Backend : IDisposable
+    {
+        readonly Process _server;
+        readonly Process _azurite;
+        readonly string _folder = Path.Combine(Path.GetTempPath(), "ralnelia-tests-" + Guid.NewGuid().ToString("N"));
+
+        public Backend()
+        {
+            var root = FindRoot();
+            var port = FreePort();
+            Api = $"http://127.0.0.1:{port}/";
+            _server = Start("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "Server.dll")}\" --urls http://127.0.0.1:{port} --data \"{Path.Combine(_folder, "server")}\"", root);
+            var azurite = Path.Combine(root, ".azurite", "node_modules", ".bin", "azurite-blob");
+            if (File.Exists(azurite))
+            {
+                var blobPort = FreePort();
+                _azurite = Start(azurite, $"--blobHost 127.0.0.1 --blobPort {blobPort} --location \"{Path.Combine(_folder, "azurite")}\" --silent --skipApiVersionCheck", root);
+                Blob = "DefaultEndpointsProtocol=http;AccountName=devstoreaccount1;AccountKey=Eby8vdM02xNOcqFlqUwJPLlmEtlCDXJ1OUzFT50uSRZ6IFsuFq2UVErCz4I6tq/K1SZFPTOtr/KBHBeksoGMGw==;"
+                    + $"BlobEndpoint=http://127.0.0.1:{blobPort}/devstoreaccount1;";
+            }
+            using var client = new HttpClient();
+            for (var i = 0; i < 300; i++)
+            {
+                try
+                {
+                    client.GetAsync(Api + "api/User/GetServerSettings").Result.EnsureSuccessStatusCode();
+                    return;
+                }
+                catch (AggregateException)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+            throw new InvalidOperationException("the back-end stand-in did not start");
+        }
+
+        public string Api { get; }
+
+        /// <summary>Azurite's connection string, null when Azurite is not installed.</summary>
+        public string Blob { get; }
+
+        /// <summary>
+        /// A phone with a new data folder (so nobody is signed in), started against this back end.
+        /// </summary>
+        public Phone NewPhone()
+        {
+            return Phone.Start(new PhoneSettings { Api = Api, Blob = Blob, Data = Path.Combine(_folder, "phone-" + Guid.NewGuid().ToString("N")) });
+        }
+
+        public void Dispose()
+        {
+            foreach (var process in new[] { _server, _azurite })
+            {
+                if (process != null && !process.HasExited)
+                {
+                    process.Kill(true);
+                }
+            }
+        }
+
+        static Process Start(string file, string arguments, string folder)
+        {
+            return Process.Start(new ProcessStartInfo(file, arguments) { WorkingDirectory = folder, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false });
+        }
+
+        static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        static string FindRoot()
+        {
+            var folder = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(folder, "ralnelia.sln")))
+            {
+                folder = Path.GetDirectoryName(folder.TrimEnd(Path.DirectorySeparatorChar));
+            }
+            return folder;
+        }
+    }
+
+    [CollectionDefinition("app")]
+    public class AppCollection : ICollectionFixture<Backend>
+    {
+    }
+}
