@@ -3,9 +3,13 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
 using System.Net.Sockets;
 using System.Threading;
 using Host;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -63,6 +67,39 @@ namespace ralnelia.Tests
         public Phone NewPhone()
         {
             return Phone.Start(new PhoneSettings { Api = Api, Blob = Blob, Data = Path.Combine(_folder, "phone-" + Guid.NewGuid().ToString("N")) });
+        }
+
+        /// <summary>
+        /// Registers a player with a complete profile straight at the back end; returns the email
+        /// (the password is "secret1").
+        /// </summary>
+        public string NewPlayer(string firstName)
+        {
+            var email = firstName.ToLowerInvariant() + "-" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
+            using var client = new HttpClient { BaseAddress = new Uri(Api) };
+            Post(client, "RegisterUser", new { email, password = "secret1" });
+            var reply = JObject.Parse(Post(client, "ValidateUser", new { userName = email, password = "secret1" }));
+            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", (string)reply["Token"]);
+            Post(client, "PersonUpSert", new { FirstName = firstName, LastName = "Tester", PlayingStatus = "College", UserType = "Player" });
+            return email;
+        }
+
+        /// <summary>A new phone on which the player has signed in through the login page.</summary>
+        public Phone SignedIn(string email)
+        {
+            var phone = NewPhone();
+            phone.Send($"type \"Email address\" {email}");
+            phone.Send("type Password secret1");
+            phone.Send("tap \"Sign In\"");
+            return phone;
+        }
+
+        static string Post(HttpClient client, string route, object body)
+        {
+            var content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
+            var response = client.PostAsync("api/User/" + route, content).Result;
+            response.EnsureSuccessStatusCode();
+            return response.Content.ReadAsStringAsync().Result;
         }
 
         public void Dispose()

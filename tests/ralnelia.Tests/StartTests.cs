@@ -38,5 +38,15 @@ namespace ralnelia.Tests
                 PopupNavigation.Changed -= Record;
             }
         }
+    
+        [Fact]
+        public void APlayerSignedInThroughTheLoginPageSeesTheUpdates()
+        {
+            using var phone = _backend.SignedIn(_backend.NewPlayer("Ann"));
+
+            var screen = phone.Screen();
+            Assert.Contains("MainPage", screen);
+            Assert.Contains("title: Updates", screen);
+        }
     }
 }
