@@ -49,10 +49,10 @@ namespace ralnelia.ViewModels
                     IsWorking = true;
                     
                     // Page numbers start at 1 and page 1 comes from DownloadDataAsync, so the next
-                    // page follows the pages already held: 8 items gives index 1, then 2; 16 items
-                    // gives 3.
-                    var pageindex = PersonHighlights.Count / PAGESIZE;
-                    // Fewer than PAGESIZE items gives 0, which is raised to 1 so the request is
+                    // page follows the pages already held, a short one counting whole: 8 items
+                    // gives index 1, then 2; 9 or 16 items give 3.
+                    var pageindex = (PersonHighlights.Count + PAGESIZE - 1) / PAGESIZE;
+                    // An empty list gives 0, which is raised to 1 so the request is
                     // still for page 2.
                     if (pageindex <= 0)
                     {

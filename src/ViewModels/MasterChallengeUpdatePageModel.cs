@@ -121,6 +121,7 @@ namespace ralnelia.ViewModels
 
                 CURRENTPAGENO = availablepage;
                 var list = await _updateFeedService.GetMasterChallengerItemsAsync(UpdateFeedItem.MasterChallengeId, UPDATETYPE, PAGESIZE, availablepage, Keyword);
+                list.ToList().ForEach(m => { m.IsVotedLink1 = MonkeyCache.FileStore.Barrel.Current.Exists($"mastervoted-{m.MasterChallengeId}-{m.PersonHighlightId}"); });
                 var items = UpdateFeedItems.ToList();
                 items.AddRange(list);
                 UpdateFeedItems = items;

@@ -41,11 +41,11 @@ namespace ralnelia.ViewModels
             {
                 OnLoadMore = async () =>
                 {
-                    // The next page number comes from how many items are already loaded. With 20
-                    // loaded, 20 / 20 = 1, and the increment gives page 2. With 40 loaded it gives
-                    // page 3. Below 20 items the floor of 1 also gives page 2, because page 1 was
-                    // already fetched by DownloadDataAsync.
-                    var page = RalneliaMates.Count / PAGESIZE;
+                    // The next page number comes from how many pages are already loaded, a short
+                    // one counting whole. With 20 loaded the increment gives page 2, with 21 page
+                    // 3, so a short last page is not fetched again. Below 20 items the floor of 1
+                    // also gives page 2, because page 1 was already fetched by DownloadDataAsync.
+                    var page = (RalneliaMates.Count + PAGESIZE - 1) / PAGESIZE;
                     if (page <= 0)
                     {
                         page = 1;

@@ -37,9 +37,9 @@ namespace ralnelia.ViewModels
                 {
                     IsWorking = true;
 
-                    // The same paging rule as the mate list. With 8 items loaded, 8 / 8 = 1, and
-                    // the increment gives page 2. Page 1 always comes from DownloadDataAsync.
-                    var page = PersonHighlights.Count / PAGESIZE;
+                    // The same paging rule as the mate list. With 8 items loaded the increment
+                    // gives page 2, with 9 page 3. Page 1 always comes from DownloadDataAsync.
+                    var page = (PersonHighlights.Count + PAGESIZE - 1) / PAGESIZE;
                     if (page <= 0)
                     {
                         page = 1;

@@ -39,11 +39,12 @@ namespace ralnelia.ViewModels
                 OnLoadMore = async () =>
                 {
                     //load the next page
-                    var page = RalneliaMates.Count / PAGESIZE;
-                    // Count / PAGESIZE is 0 while fewer than 20 items are loaded, so the floor of
-                    // 1 stops the service from being asked for page 0. For example, 40 loaded
-                    // items give page 2.
+                    var page = (RalneliaMates.Count + PAGESIZE - 1) / PAGESIZE;
+                    // The pages already loaded, a short one counting whole, plus one: page 1
+                    // came from DownloadDataAsync, so 20 loaded items give page 2, and 21 (a
+                    // short page 2) or 40 give page 3.
                     if (page <= 0) { page = 1; }
+                    page++;
                     IsWorking = true;
                     var timelines = await _userService.GetPersonFollowing(PAGESIZE, page, Keyword, FILTERBY);
                     IsWorking = false;

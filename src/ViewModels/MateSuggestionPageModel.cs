@@ -39,10 +39,11 @@ namespace ralnelia.ViewModels
                 OnLoadMore = async () =>
                 {
                     //load the next page
-                    var page = RalneliaMates.Count / PAGESIZE;
-                    // Page numbers start at 1, and Count / PAGESIZE is 0 for the first 19 items.
-                    // For example, 60 loaded items request page 3.
+                    var page = (RalneliaMates.Count + PAGESIZE - 1) / PAGESIZE;
+                    // The pages already loaded, a short one counting whole, plus one. For example,
+                    // 60 loaded items request page 4.
                     if (page <= 0) { page = 1; }
+                    page++;
                     IsWorking = true;
                     var timelines = await _userService.GetPersonFollowers(PAGESIZE, page, Keyword, FILTERBY);
                     IsWorking = false;

@@ -235,7 +235,7 @@ namespace ralnelia.ViewModels
                 {
                     await rgs.PopupNavigation.Instance.PushAsync(new v.CheckPopup());
 
-                    PersonBallingExperience = await _userService.GetPersonBallingExperienceAsync(Id);
+                    await InitializeAsync(await _userService.GetPersonBallingExperienceAsync(Id));
                 }
             }
             catch (Exception ex)

@@ -38,7 +38,7 @@ namespace FFImageLoading
         {
             foreach (var cached in _cache.Keys)
             {
-                if (cached == key || (removeSimilar && cached.StartsWith(key, StringComparison.Ordinal)))
+                if (cached == key || (removeSimilar && key != null && cached.StartsWith(key, StringComparison.Ordinal)))
                 {
                     _cache.TryRemove(cached, out _);
                 }

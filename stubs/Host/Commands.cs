@@ -20,7 +20,7 @@ namespace Host
     {
         public const string Help =
             "tap N|text (a search bar: its search key), type N|text|placeholder VALUE, pick N|title VALUE, " +
-            "row N [in list M], refresh [M], more [M], toggle N, back, menu, tab NAME|N, toolbar NAME|N, " +
+            "row N [in list M], refresh [M], more [M], toggle N, back, outside, menu, tab NAME|N, toolbar NAME|N, " +
             "answer TEXT, file PATH, cancel, grant, deny, push TITLE|BODY[|USERID], show, quit";
 
         /// <summary>What can be done while a dialog, the gallery or a permission prompt is in front.</summary>
@@ -70,6 +70,10 @@ namespace Host
                     break;
                 case "back":
                     Back(screen);
+                    break;
+                case "outside":
+                    // A tap on the background around the top popup.
+                    (PopupNavigation.Instance.PopupStack.LastOrDefault() ?? throw new CommandException("no popup is open")).SendBackgroundClick();
                     break;
                 case "menu":
                     var flyout = screen.Pages.OfType<FlyoutPage>().FirstOrDefault() ?? throw new CommandException("no side menu on this screen");

@@ -334,7 +334,7 @@ namespace Host
 
         public IIsolatedStorageFile GetUserStoreForApplication()
         {
-            throw new NotSupportedException("The stand-in phone has no isolated storage.");
+            return new IsolatedStorage();
         }
 
         public void OpenUriAction(Uri uri)
@@ -386,6 +386,30 @@ namespace Host
             public override Size ScaledScreenSize => new Size(360, 640);
 
             public override double ScalingFactor => 3;
+        }
+
+        /// <summary>
+        /// The app's isolated storage (Forms keeps its image cache there): the folder "isolated" in the phone's data folder.
+        /// </summary>
+        sealed class IsolatedStorage : IIsolatedStorageFile
+        {
+            static string Full(string path) => Path.Combine(Directory.CreateDirectory(Path.Combine(Xamarin.Essentials.FileSystem.Root, "isolated")).FullName, path);
+
+            public Task CreateDirectoryAsync(string path)
+            {
+                Directory.CreateDirectory(Full(path));
+                return Task.CompletedTask;
+            }
+
+            public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(Full(path)));
+
+            public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(Full(path)));
+
+            public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(Full(path))));
+
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(new FileStream(Full(path), mode, access, share));
         }
 
         sealed class SystemResources : ISystemResourcesProvider

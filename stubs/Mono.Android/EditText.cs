@@ -19,11 +19,12 @@ namespace Android.Widget
         }
     }
 
-    /// <summary>A native editable text box.</summary>
+    /// <summary>A native editable text box, drawn over Android's default box background.</summary>
     public class EditText : TextView
     {
         public EditText(Context context) : base(context)
         {
+            Background = new Android.Graphics.Drawables.ColorDrawable(Color.Rgb(250, 250, 250));
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -24,6 +25,7 @@ namespace ralnelia.Tests
     {
         readonly Process _server;
         readonly Process _azurite;
+        readonly List<string> _output = new List<string>();
         readonly string _folder = Path.Combine(Path.GetTempPath(), "ralnelia-tests-" + Guid.NewGuid().ToString("N"));
 
         public Backend()
@@ -32,6 +34,14 @@ namespace ralnelia.Tests
             var port = FreePort();
             Api = $"http://127.0.0.1:{port}/";
             _server = Start("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "Server.dll")}\" --urls http://127.0.0.1:{port} --data \"{Path.Combine(_folder, "server")}\"", root);
+            _server.OutputDataReceived += (sender, e) =>
+            {
+                lock (_output)
+                {
+                    _output.Add(e.Data);
+                }
+            };
+            _server.BeginOutputReadLine();
             var azurite = Path.Combine(root, ".azurite", "node_modules", ".bin", "azurite-blob");
             if (File.Exists(azurite))
             {
@@ -61,12 +71,35 @@ namespace ralnelia.Tests
         /// <summary>Azurite's connection string, null when Azurite is not installed.</summary>
         public string Blob { get; }
 
+        /// <summary>The back end's data file, saved after each write.</summary>
+        public string Store => Path.Combine(_folder, "server", "store.json");
+
+        /// <summary>The lines the back end has written to its console (the password reset links).</summary>
+        public string[] Output
+        {
+            get
+            {
+                lock (_output)
+                {
+                    return _output.ToArray();
+                }
+            }
+        }
+
         /// <summary>
         /// A phone with a new data folder (so nobody is signed in), started against this back end.
         /// </summary>
         public Phone NewPhone()
         {
-            return Phone.Start(new PhoneSettings { Api = Api, Blob = Blob, Data = Path.Combine(_folder, "phone-" + Guid.NewGuid().ToString("N")) });
+            return NewPhone(Guid.NewGuid().ToString("N"));
+        }
+
+        /// <summary>
+        /// A phone on the data folder of that name: a second one on the same name is the first after a restart.
+        /// </summary>
+        public Phone NewPhone(string name)
+        {
+            return Phone.Start(new PhoneSettings { Api = Api, Blob = Blob, Data = Path.Combine(_folder, "phone-" + name) });
         }
 
         /// <summary>
