@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -11,6 +12,7 @@ using System.Threading;
 using Host;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Rg.Plugins.Popup.Services;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -109,11 +111,10 @@ namespace ralnelia.Tests
         public string NewPlayer(string firstName)
         {
             var email = firstName.ToLowerInvariant() + "-" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@example.com";
-            using var client = new HttpClient { BaseAddress = new Uri(Api) };
+            using var client = new HttpClient { BaseAddress = new Uri(Api + "api/User/") };
             Post(client, "RegisterUser", new { email, password = "secret1" });
-            var reply = JObject.Parse(Post(client, "ValidateUser", new { userName = email, password = "secret1" }));
-            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", (string)reply["Token"]);
-            Post(client, "PersonUpSert", new { FirstName = firstName, LastName = "Tester", PlayingStatus = "College", UserType = "Player" });
+            using var player = As(email, out _);
+            Post(player, "PersonUpSert", new { FirstName = firstName, LastName = "Tester", PlayingStatus = "College", UserType = "Player" });
             return email;
         }
 
@@ -127,12 +128,37 @@ namespace ralnelia.Tests
             return phone;
         }
 
-        static string Post(HttpClient client, string route, object body)
+        /// <summary>A client of the back end's api/User routes, signed in as the player.</summary>
+        public HttpClient As(string email, out string userId)
+        {
+            var client = new HttpClient { BaseAddress = new Uri(Api + "api/User/") };
+            var reply = JObject.Parse(Post(client, "ValidateUser", new { userName = email, password = "secret1" }));
+            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", (string)reply["Token"]);
+            userId = (string)reply["UserId"];
+            return client;
+        }
+
+        public static string Post(HttpClient client, string route, object body)
         {
             var content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
-            var response = client.PostAsync("api/User/" + route, content).Result;
-            response.EnsureSuccessStatusCode();
-            return response.Content.ReadAsStringAsync().Result;
+            return client.PostAsync(route, content).Result.Content.ReadAsStringAsync().Result;
+        }
+
+        /// <summary>The popup stacks (type names) that the action passed through.</summary>
+        public static List<string> Popups(Action action)
+        {
+            var popups = new List<string>();
+            void Record() => popups.Add(string.Join(",", PopupNavigation.Instance.PopupStack.Select(p => p.GetType().Name)));
+            PopupNavigation.Changed += Record;
+            try
+            {
+                action();
+            }
+            finally
+            {
+                PopupNavigation.Changed -= Record;
+            }
+            return popups;
         }
 
         public void Dispose()

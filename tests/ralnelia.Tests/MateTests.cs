@@ -40,7 +40,7 @@ namespace ralnelia.Tests
             Assert.Contains("list (1 rows)", phone.Send($"type \"Search tmBallers\" {name}"));
             Assert.True(watch.ElapsedMilliseconds >= 1000);
             phone.Send("row 1");
-            var popups = Popups(() => phone.Send("answer Follow"));
+            var popups = Backend.Popups(() => phone.Send("answer Follow"));
 
             Assert.Equal(new[] { "MainLoader", "", "CheckPopup", "" }, popups);
             Assert.Contains(name + " Tester", Following(me));
@@ -88,15 +88,15 @@ namespace ralnelia.Tests
             var name = "Pro" + Tag();
             var me = _backend.NewPlayer("Me" + Tag());
             var mate = _backend.NewPlayer(name);
-            using (var client = As(mate, out _))
+            using (var client = _backend.As(mate, out _))
             {
-                Post(client, "PersonUpSert", new { FirstName = name, LastName = "Tester", UserType = "Player", Position = "Center", GameStyle1 = "Slasher", PreferredRoleInCourt1 = "Sixth Man" });
-                Post(client, "PersonBallingExperienceUpSert", new { BallingExperienceType = "Tournament", Role = "Team Captain", StartDateLocal = "2021-03-01" });
+                Backend.Post(client, "PersonUpSert", new { FirstName = name, LastName = "Tester", UserType = "Player", Position = "Center", GameStyle1 = "Slasher", PreferredRoleInCourt1 = "Sixth Man" });
+                Backend.Post(client, "PersonBallingExperienceUpSert", new { BallingExperienceType = "Tournament", Role = "Team Captain", StartDateLocal = "2021-03-01" });
             }
             var link = AddHighlight(mate, "Image");
             using var phone = Open(me);
 
-            var popups = Popups(() => OpenProfile(phone, name));
+            var popups = Backend.Popups(() => OpenProfile(phone, name));
             Assert.Equal(new[] { "MainLoader", "" }, popups);
             Assert.Contains("Position: Center", phone.Screen());
             phone.Send("tap \"Follow / Unfollow\"");
@@ -172,9 +172,9 @@ namespace ralnelia.Tests
         public void TheFilterNarrowsTheListAndCancelMeansAll(string by, string value, int rows)
         {
             var name = "Fi" + Tag();
-            using (var client = As(_backend.NewPlayer(name), out _))
+            using (var client = _backend.As(_backend.NewPlayer(name), out _))
             {
-                Post(client, "PersonUpSert", new { FirstName = name, LastName = "Tester", UserType = "Player", Position = "Center" });
+                Backend.Post(client, "PersonUpSert", new { FirstName = name, LastName = "Tester", UserType = "Player", Position = "Center" });
             }
             _backend.NewPlayer(name);
             using var phone = Open(_backend.NewPlayer("Me" + Tag()));
@@ -246,53 +246,26 @@ namespace ralnelia.Tests
             phone.Send("tap Profile");
         }
 
-        /// <summary>The popup stack after each change while the action runs.</summary>
-        static List<string> Popups(Action action)
-        {
-            var popups = new List<string>();
-            void Record() => popups.Add(string.Join(",", PopupNavigation.Instance.PopupStack.Select(p => p.GetType().Name)));
-            PopupNavigation.Changed += Record;
-            action();
-            PopupNavigation.Changed -= Record;
-            return popups;
-        }
-
-        /// <summary>A client signed in at the back end as the player.</summary>
-        HttpClient As(string email, out string userId)
-        {
-            var client = new HttpClient { BaseAddress = new Uri(_backend.Api + "api/User/") };
-            var reply = JObject.Parse(Post(client, "ValidateUser", new { userName = email, password = "secret1" }));
-            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", (string)reply["Token"]);
-            userId = (string)reply["UserId"];
-            return client;
-        }
-
         string Following(string email)
         {
-            using var client = As(email, out _);
+            using var client = _backend.As(email, out _);
             return client.GetStringAsync("GetPersonFollowing?pageSize=0&pageIndex=1").Result;
         }
 
         void Follow(string email, string mateEmail)
         {
-            As(mateEmail, out var mateId).Dispose();
-            using var client = As(email, out _);
-            Post(client, "AddRalneliaMate", new { MateUserId = mateId });
+            _backend.As(mateEmail, out var mateId).Dispose();
+            using var client = _backend.As(email, out _);
+            Backend.Post(client, "AddRalneliaMate", new { MateUserId = mateId });
         }
 
         /// <summary>Adds a highlight of the player at the back end; returns its unique link.</summary>
         string AddHighlight(string email, string mediaType)
         {
             var link = $"https://example.com/{Tag()}";
-            using var client = As(email, out _);
-            Post(client, "PersonHighlightUpSert", new { HighlightType = "Dunk", HighlightLink = link, MediaType = mediaType });
+            using var client = _backend.As(email, out _);
+            Backend.Post(client, "PersonHighlightUpSert", new { HighlightType = "Dunk", HighlightLink = link, MediaType = mediaType });
             return link;
-        }
-
-        static string Post(HttpClient client, string route, object body)
-        {
-            var content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
-            return client.PostAsync(route, content).Result.Content.ReadAsStringAsync().Result;
         }
     }
 }

@@ -38,7 +38,7 @@ namespace ralnelia.Tests
             }
 
             Assert.Contains("dialog sheet \"PROFILE\"", phone.Send("tap Save"));
-            Assert.Equal(new[] { "MainLoader", "", "CheckPopup", "" }, Popups(() => phone.Send("answer Save")));
+            Assert.Equal(new[] { "MainLoader", "", "CheckPopup", "" }, Backend.Popups(() => phone.Send("answer Save")));
             phone.Send("tap \"Playing Style\"");
             screen = phone.Send("back");
             foreach (var shown in new[] { "position\" = \"Center", "height\" = \"6' 2''", "weight\" = \"180 lbs", "jersey no.\" = \"23", "birth year\" = \"2001", "mentor type\" = \"Not applicable" })
@@ -75,7 +75,7 @@ namespace ralnelia.Tests
             phone.Send("tab Profile");
             phone.Send("tap \"Upload Photo\"");
 
-            var popups = Popups(() => Assert.Contains("[4] image (none)", phone.Send(answer)));
+            var popups = Backend.Popups(() => Assert.Contains("[4] image (none)", phone.Send(answer)));
             Assert.Empty(popups);
             Assert.DoesNotContain("gallery:", phone.Screen());
             Permissions.Granted.Add(nameof(Permissions.StorageRead));
@@ -89,7 +89,7 @@ namespace ralnelia.Tests
 
             Assert.Contains("First name is required", phone.Send("type \"First name\" "));
             phone.Send("tap Save");
-            Assert.Empty(Popups(() => phone.Send("answer Save")));
+            Assert.Empty(Backend.Popups(() => phone.Send("answer Save")));
             phone.Send("tap \"Playing Style\"");
             Assert.Contains("entry \"First name\" = \"Req\"", phone.Send("back"));
         }
@@ -111,7 +111,7 @@ namespace ralnelia.Tests
             Assert.Equal(yes, screen.Contains($"dialog sheet \"{sheet}\""));
             if (yes)
             {
-                Assert.Contains("CheckPopup", Popups(() => phone.Send("answer Save")));
+                Assert.Contains("CheckPopup", Backend.Popups(() => phone.Send("answer Save")));
             }
             Assert.Contains($"picker \"{picker}\" = \"{(yes ? choice : "")}\"", phone.Send(open));
             Assert.Empty(phone.Errors);
@@ -162,7 +162,7 @@ namespace ralnelia.Tests
             phone.Send("pick \"Select type\" Camp");
             phone.Send("pick \"Select role\" Coach");
             phone.Send("tap Save");
-            Assert.Contains("CheckPopup", Popups(() => Assert.Contains("button \"Delete\"", phone.Send("answer Save"))));
+            Assert.Contains("CheckPopup", Backend.Popups(() => Assert.Contains("button \"Delete\"", phone.Send("answer Save"))));
             var screen = phone.Send("back");
             Assert.Contains("list (1 rows)", screen);
             Assert.Contains("label \"Role: Coach\"", screen);
@@ -187,7 +187,7 @@ namespace ralnelia.Tests
             }
 
             Assert.Contains("dialog sheet \"PLAYING STYLE\"", phone.Send("tap Save"));
-            Assert.Equal(new[] { "MainLoader", "", "CheckPopup", "" }, Popups(() => phone.Send("answer Save")));
+            Assert.Equal(new[] { "MainLoader", "", "CheckPopup", "" }, Backend.Popups(() => phone.Send("answer Save")));
             phone.Send("back");
             var screen = phone.Send("tap \"Playing Style\"");
             Assert.All(picks, pick => Assert.Contains("picker \"Select " + pick + "\"", screen));
@@ -207,23 +207,6 @@ namespace ralnelia.Tests
             var file = Path.Combine(Directory.CreateTempSubdirectory("ralnelia-png").FullName, "pick.png");
             File.WriteAllBytes(file, _png);
             return file;
-        }
-
-        /// <summary>The popup stack after each change while the action runs.</summary>
-        static List<string> Popups(Action action)
-        {
-            var popups = new List<string>();
-            void Record() => popups.Add(string.Join(",", PopupNavigation.Instance.PopupStack.Select(p => p.GetType().Name)));
-            PopupNavigation.Changed += Record;
-            try
-            {
-                action();
-            }
-            finally
-            {
-                PopupNavigation.Changed -= Record;
-            }
-            return popups;
         }
     }
 }

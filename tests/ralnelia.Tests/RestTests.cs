@@ -41,7 +41,7 @@ namespace ralnelia.Tests
         public void APushedNotificationIsListedNewestFirstAndOpensTheSendersProfile()
         {
             var bob = _backend.NewPlayer("Bob");
-            As(bob, out var bobId).Dispose();
+            _backend.As(bob, out var bobId).Dispose();
             using var phone = Open(_backend.NewPlayer("Ann"));
             phone.Send("push Follower|Bob follows you|" + bobId);
             phone.Send("push Hello|Welcome");
@@ -102,7 +102,7 @@ namespace ralnelia.Tests
         public void TheBallerSurveyStoresANumberAndRefusesAnythingElse(string amount, bool stored)
         {
             var me = _backend.NewPlayer("Eve");
-            As(me, out var userId).Dispose();
+            _backend.As(me, out var userId).Dispose();
             using var phone = Open(me);
             phone.Send("toolbar More");
             phone.Send("row 2");
@@ -113,7 +113,7 @@ namespace ralnelia.Tests
             }
 
             var screen = "";
-            var popups = Popups(() => screen = phone.Send("tap Submit"));
+            var popups = Backend.Popups(() => screen = phone.Send("tap Submit"));
             var surveys = JObject.Parse(File.ReadAllText(_backend.Store))["Surveys"].Where(s => (string)s["AspNetUserId"] == userId)
                 .Select(s => s["SurveyType"] + " " + s["SurveyResponse"]);
             Assert.Equal(stored ? new[] { "SUBSCRIPTIONBALLERCOST " + amount } : new string[0], surveys);
@@ -134,9 +134,9 @@ namespace ralnelia.Tests
         public void ATapOnAPageShowsItsTooltipsAgain(string path, string texts)
         {
             var me = _backend.NewPlayer("Fay");
-            using (var client = As(me, out _))
+            using (var client = _backend.As(me, out _))
             {
-                Post(client, "PersonHighlightUpSert", new { HighlightType = "Dunk", HighlightLink = "https://example.com/dunk", HighlightCaption = "Mine", MediaType = "UrlLink" });
+                Backend.Post(client, "PersonHighlightUpSert", new { HighlightType = "Dunk", HighlightLink = "https://example.com/dunk", HighlightCaption = "Mine", MediaType = "UrlLink" });
             }
             using var phone = Open(me);
             var shown = new List<string>();
@@ -208,35 +208,9 @@ namespace ralnelia.Tests
             return phone;
         }
 
-        HttpClient As(string email, out string userId)
-        {
-            var client = new HttpClient { BaseAddress = new Uri(_backend.Api + "api/User/") };
-            var reply = JObject.Parse(Post(client, "ValidateUser", new { userName = email, password = "secret1" }));
-            client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", (string)reply["Token"]);
-            userId = (string)reply["UserId"];
-            return client;
-        }
-
-        static string Post(HttpClient client, string route, object body)
-        {
-            var content = new StringContent(JsonConvert.SerializeObject(body), Encoding.UTF8, "application/json");
-            return client.PostAsync(route, content).Result.Content.ReadAsStringAsync().Result;
-        }
-
         static string Number(string screen, string kind)
         {
             return Regex.Match(screen, @"\[(\d+)\] " + Regex.Escape(kind)).Groups[1].Value;
-        }
-
-        /// <summary>The popup stack after each change while the action runs.</summary>
-        static List<string> Popups(Action action)
-        {
-            var popups = new List<string>();
-            void Record() => popups.Add(string.Join(",", PopupNavigation.Instance.PopupStack.Select(p => p.GetType().Name)));
-            PopupNavigation.Changed += Record;
-            action();
-            PopupNavigation.Changed -= Record;
-            return popups;
         }
     }
 }

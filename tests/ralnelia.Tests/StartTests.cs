@@ -65,28 +65,11 @@ namespace ralnelia.Tests
             return lines[lines.FindIndex(l => l.Contains($"entry \"{placeholder}\"")) + 1];
         }
 
-        /// <summary>Every popup stack shown while the action ran.</summary>
-        static List<string> Popups(Action action)
-        {
-            var popups = new List<string>();
-            void Record() => popups.Add(string.Join(",", PopupNavigation.Instance.PopupStack));
-            PopupNavigation.Changed += Record;
-            try
-            {
-                action();
-            }
-            finally
-            {
-                PopupNavigation.Changed -= Record;
-            }
-            return popups;
-        }
-
         [Fact]
         public void SplashShowsTheLoaderReadsTheServerSettingsAndOpensLogin()
         {
             Phone phone = null;
-            var popups = Popups(() => phone = _backend.NewPhone());
+            var popups = Backend.Popups(() => phone = _backend.NewPhone());
             using (phone)
             {
                 Assert.Contains(popups, stack => stack.Contains(nameof(MainLoader)));
@@ -239,7 +222,7 @@ namespace ralnelia.Tests
             Assert.Contains("dialog alert \"Registration\": Please select playing level", screen);
 
             Run(phone, "answer OK", "pick \"Playing level\" College");
-            var popups = Popups(() => screen = phone.Send("tap Save"));
+            var popups = Backend.Popups(() => screen = phone.Send("tap Save"));
             Assert.Contains(popups, stack => stack.Contains(nameof(CheckPopup)));
             Assert.StartsWith("page: MainPage > HomePage", screen);
         }
@@ -275,7 +258,7 @@ namespace ralnelia.Tests
             try
             {
                 string screen = null;
-                var popups = Popups(() => screen = SignIn(phone, NewEmail(), "secret1"));
+                var popups = Backend.Popups(() => screen = SignIn(phone, NewEmail(), "secret1"));
 
                 Assert.Contains(popups, stack => stack.Contains(nameof(NetworkErrorPopup)));
                 Assert.StartsWith("page: LoginPage", screen);
