@@ -110,7 +110,7 @@ namespace ralnelia.ViewModels
 				return new Command(() => ValidateConfirmPassword());
 			}
 		}
-		async Task RegisterAsync()
+		protected virtual async Task RegisterAsync()
 		{
 			
 			IsBusy = true;
@@ -159,7 +159,7 @@ namespace ralnelia.ViewModels
 		{
 			return base.InitializeAsync(navigationData);
 		}
-		bool Validate()
+		protected bool Validate()
 		{
 			// All three run with no short-circuit, so every invalid field shows its message at
 			// once. A bad email still lets password errors appear.
