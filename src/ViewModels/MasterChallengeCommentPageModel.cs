@@ -180,6 +180,8 @@ namespace ralnelia.ViewModels
                         // The box is cleared only on success, so a rejected comment can be edited
                         // and sent again.
                         CommentText.Value = "";
+                        // Clearing the box validated it as typed; the posted comment leaves no error.
+                        CommentText.Errors = new List<string>();
                         await DownloadDataAsync();
                     }
                 }

@@ -59,12 +59,13 @@ namespace ralnelia.ViewModels
 
         /// <summary>
         /// Requires NotificationMessage to be set; the profile page receives only the sender's user
-        /// id. The loader is hidden after navigation completes.
+        /// id. After navigation the loader is hidden and the notification popups close.
         /// </summary>
         private async Task OpenProfileAsync()
         {
             await NavigationService.NavigateToAsync<MateProfilePageModel>(new RalneliaMateItem() { MateUserId = NotificationMessage.UserId });
             await HideLoaderAsync();
+            await rgs.PopupNavigation.Instance.PopAllAsync(true);
         }
     }
 }

@@ -235,6 +235,8 @@ namespace ralnelia.ViewModels
                 // Cleared only on success so a rejected comment stays editable; the list is then
                 // reloaded to show the new entry.
                 CommentText.Value = "";//clear the text
+                // Clearing the box validated it as typed; the posted comment leaves no error.
+                CommentText.Errors = new List<string>();
                 await DownloadDataAsync();
 
             }

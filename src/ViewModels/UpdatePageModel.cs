@@ -237,7 +237,7 @@ namespace ralnelia.ViewModels
 
         /// <summary>
         /// Opens the update's link, photo or video; an update without media opens its owner's
-        /// profile instead.
+        /// profile instead, a master challenge without media its entries.
         /// </summary>
         async Task ViewUrlLink1Async(object obj)
         {
@@ -245,7 +245,7 @@ namespace ralnelia.ViewModels
             {
                 if (!feedItem.HasUrlLink)
                 {
-                    await OpenProfileAsync(feedItem.AspNetUserId);
+                    await (feedItem.MasterChallengeId > 0 ? EntriesAsync(feedItem) : OpenProfileAsync(feedItem.AspNetUserId));
                     return;
                 }
 

@@ -8,6 +8,8 @@ using MonkeyCache.FileStore;
 using Plugin.Media;
 using Plugin.Settings;
 using ralnelia;
+using Rg.Plugins.Popup.Pages;
+using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
@@ -89,12 +91,17 @@ namespace Host
 
         /// <summary>
         /// Runs one command and answers the screen once the app has settled; a command that
-        /// cannot be carried out answers its reason on a line starting with "! " before the screen.
+        /// cannot be carried out answers its reason on a line starting with "! " before the screen,
+        /// and each popup that opened and closed meanwhile a line "popup shown: NAME".
         /// </summary>
         public string Send(string command)
         {
             Left = false;
             string error = null;
+            var before = _loop.Invoke(() => PopupNavigation.Instance.PopupStack.ToList());
+            var shown = new List<PopupPage>(before);
+            void Record() => shown.AddRange(PopupNavigation.Instance.PopupStack.Except(shown));
+            PopupNavigation.Changed += Record;
             try
             {
                 _loop.Invoke(() => Commands.Run(command));
@@ -112,7 +119,12 @@ namespace Host
                 error = "! the app threw " + e.GetType().Name + ": " + e.Message + Environment.NewLine;
             }
             Settle();
-            return error + Screen();
+            var closed = _loop.Invoke(() =>
+            {
+                PopupNavigation.Changed -= Record;
+                return string.Concat(shown.Skip(before.Count).Except(PopupNavigation.Instance.PopupStack).Select(p => "popup shown: " + p.GetType().Name + Environment.NewLine));
+            });
+            return error + closed + Screen();
         }
 
         /// <summary>The screen as text (see Screen).</summary>

@@ -99,7 +99,7 @@ namespace ralnelia.Tests
             phone.Send("type \"Write a comment\" " + text + "x");
             Assert.Contains("label \"Please shorten your comment to 500 characters\"", phone.Send("tap Post"));
             phone.Send("type \"Write a comment\" " + text);
-            phone.Send("tap Post");
+            Assert.DoesNotContain("Please add comment", phone.Send("tap Post"));
             phone.Send("back");
 
             Assert.Contains("label \"" + text + "\"", phone.Send("tap Comment"));
@@ -184,7 +184,7 @@ namespace ralnelia.Tests
             }
             using (var phone = Search(bob, Master))
             {
-                phone.Send("tap Entries");
+                Assert.Contains("page: MainPage > MasterChallengeUpdatePage", phone.Send("tap View"));
                 var row = Row(phone.Send("tap \"Load more\""), 21);
                 Assert.Contains("label \"Cross " + tag + "\"", row);
                 Assert.True(Checked(() => phone.Send("tap " + Number(row, "button \"Vote\""))));
@@ -201,7 +201,9 @@ namespace ralnelia.Tests
                 Assert.Contains("list (10 rows)", phone.Send("tap Comment"));
                 Assert.Contains("label \"" + tag + "0\"", phone.Send("tap \"Load more\""));
                 phone.Send("type \"Write a comment\" New " + tag);
-                Assert.Contains("label \"New " + tag + "\"", Row(phone.Send("tap Post"), 1));
+                var posted = phone.Send("tap Post");
+                Assert.Contains("label \"New " + tag + "\"", Row(posted, 1));
+                Assert.DoesNotContain("Please add comment", posted);
                 phone.Send("tap Menu");
                 phone.Send("answer \"Report Inappropriate Content\"");
                 Assert.Contains(Reports(), r => (string)r["UrlLink"] == "New " + tag);

@@ -53,6 +53,7 @@ namespace ralnelia.Tests
             screen = phone.Send("tap \"View Profile\"");
             Assert.Contains("page: MainPage > MateProfilePage", screen);
             Assert.Contains("label \"Bob Tester\"", screen);
+            Assert.DoesNotContain("popup:", screen);
             Assert.Empty(phone.Errors);
         }
 

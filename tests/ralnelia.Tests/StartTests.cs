@@ -171,7 +171,7 @@ namespace ralnelia.Tests
 
             var screen = Run(phone, commands.Replace("{email}", email).Split("; "));
             Assert.Contains("dialog alert " + alert, screen);
-            Assert.Equal(screen.Split('\n')[0], phone.Send("answer OK").Split('\n')[0]);
+            Assert.Contains(screen.Split('\n').First(l => l.StartsWith("page: ")), phone.Send("answer OK"));
             Assert.Empty(Settings.AuthAccessToken);
         }
 
@@ -180,7 +180,7 @@ namespace ralnelia.Tests
         {
             using var phone = _backend.NewPhone();
 
-            Assert.StartsWith("page: RegistrationAfterPage", SignUp(phone, NewEmail()));
+            Assert.Contains("\npage: RegistrationAfterPage", SignUp(phone, NewEmail()));
             Assert.NotEmpty(Settings.AuthAccessToken);
             Assert.Equal(Settings.UserId, OneSignal.Current.ExternalUserId);
         }
@@ -204,7 +204,7 @@ namespace ralnelia.Tests
 
             Assert.Contains("not correct", SignIn(phone, email, "secret1"));
             phone.Send("answer OK");
-            Assert.StartsWith("page: MainPage", SignIn(phone, email, "secret9"));
+            Assert.Contains("\npage: MainPage", SignIn(phone, email, "secret9"));
         }
 
         [Fact]
@@ -222,9 +222,8 @@ namespace ralnelia.Tests
             Assert.Contains("dialog alert \"Registration\": Please select playing level", screen);
 
             Run(phone, "answer OK", "pick \"Playing level\" College");
-            var popups = Backend.Popups(() => screen = phone.Send("tap Save"));
-            Assert.Contains(popups, stack => stack.Contains(nameof(CheckPopup)));
-            Assert.StartsWith("page: MainPage > HomePage", screen);
+            screen = phone.Send("tap Save");
+            Assert.Contains("popup shown: CheckPopup\npage: MainPage > HomePage", screen);
         }
 
         [Fact]
@@ -257,11 +256,10 @@ namespace ralnelia.Tests
             listener.Stop();
             try
             {
-                string screen = null;
-                var popups = Backend.Popups(() => screen = SignIn(phone, NewEmail(), "secret1"));
+                var screen = SignIn(phone, NewEmail(), "secret1");
 
-                Assert.Contains(popups, stack => stack.Contains(nameof(NetworkErrorPopup)));
-                Assert.StartsWith("page: LoginPage", screen);
+                Assert.Contains("popup shown: NetworkErrorPopup\n", screen);
+                Assert.Contains("\npage: LoginPage", screen);
                 Assert.Empty(PopupNavigation.Instance.PopupStack);
             }
             finally
