@@ -106,35 +106,46 @@ namespace ralnelia.ViewModels
         async Task DownloadDataAsync()
         {
             IsBusy = true;
-            var items = await _userService.SearchRalneliaMatesAsync(PAGESIZE, 1, Keyword, FILTERBY);
+            try
+            {
+                var items = await _userService.SearchRalneliaMatesAsync(PAGESIZE, 1, Keyword, FILTERBY);
 
-            // A short first page means the results end there. With 7 items, MAXITEMS becomes 7 and
-            // OnCanLoadMore returns false straight away.
-            if (items.Count() < PAGESIZE)
-            {
-                MAXITEMS = items.Count();
-            }
-            else
-            {
-                MAXITEMS = 200;
-            }
-            // The list is cleared only after the new page has arrived, so the old rows stay on
-            // screen while the request is running.
-            RalneliaMates.Clear();
-            RalneliaMates.AddRange(items);
+                // A short first page means the results end there. With 7 items, MAXITEMS becomes 7 and
+                // OnCanLoadMore returns false straight away.
+                if (items.Count() < PAGESIZE)
+                {
+                    MAXITEMS = items.Count();
+                }
+                else
+                {
+                    MAXITEMS = 200;
+                }
+                // The list is cleared only after the new page has arrived, so the old rows stay on
+                // screen while the request is running.
+                RalneliaMates.Clear();
+                RalneliaMates.AddRange(items);
 
-            // IsFiltered tracks whether any filter other than "ALL" is in force.
-            if (FILTERBY != "ALL")
-            {
-                IsFiltered = true;
-            }
-            else
-            {
-                IsFiltered = false;
-            }
+                // IsFiltered tracks whether any filter other than "ALL" is in force.
+                if (FILTERBY != "ALL")
+                {
+                    IsFiltered = true;
+                }
+                else
+                {
+                    IsFiltered = false;
+                }
 
-            DependencyService.Get<IForceKeyboardDismissalService>().DismissKeyboard();
-            IsBusy = false;
+                DependencyService.Get<IForceKeyboardDismissalService>().DismissKeyboard();
+            }
+            catch (Exception ex)
+            {
+                // A failed download keeps the rows on screen; the page is no longer busy.
+                _logService.LogError(ex, "MatePageModel-DownloadDataAsync", "");
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
         #region Commands
         public ICommand OpenFollowingCommand => new AsyncCommand(OpenFollowingAsync);
@@ -153,14 +164,16 @@ namespace ralnelia.ViewModels
                 Interlocked.Exchange(ref throttleCts, new CancellationTokenSource()).Cancel();
                 // A cancelled delay skips the search, because the continuation runs only when the
                 // delay ran to completion. The continuation runs on the captured UI context, so
-                // the collection is updated from that thread. Exceptions are swallowed by the
-                // empty catch.
+                // the collection is updated from that thread, and Unwrap awaits the search itself.
+                // The empty catch swallows the cancellation; a failed search is logged by
+                // DownloadDataAsync.
                 await Task.Delay(TimeSpan.FromMilliseconds(1000), throttleCts.Token)
                           .ContinueWith(
                                 async task => { await SearchAsync(); },
                                     CancellationToken.None,
                                     TaskContinuationOptions.OnlyOnRanToCompletion,
-                                    TaskScheduler.FromCurrentSynchronizationContext());
+                                    TaskScheduler.FromCurrentSynchronizationContext())
+                          .Unwrap();
             }
             catch { }
         }
@@ -206,43 +219,50 @@ namespace ralnelia.ViewModels
                 var action = await DialogService.SelectActionAsync(ralneliaMate.FullName.ToUpper(), "", options);
                 if (action != null)
                 {
-                    switch (action)
+                    try
                     {
-                        case "View Profile":
-                            if (ralneliaMate.MateUserId == _settingsService.UserId)
-                            {
-                                await NavigationService.NavigateToAsync<HomePageModel>(new TabParameter { TabIndex = 1 });
-                            }
-                            else
-                            {
-                                await NavigationService.NavigateToAsync<MateProfilePageModel>(new RalneliaMateItem { MateUserId = ralneliaMate.MateUserId });
-                            }
-                            break;
+                        switch (action)
+                        {
+                            case "View Profile":
+                                if (ralneliaMate.MateUserId == _settingsService.UserId)
+                                {
+                                    await NavigationService.NavigateToAsync<HomePageModel>(new TabParameter { TabIndex = 1 });
+                                }
+                                else
+                                {
+                                    await NavigationService.NavigateToAsync<MateProfilePageModel>(new RalneliaMateItem { MateUserId = ralneliaMate.MateUserId });
+                                }
+                                break;
 
-                        case "Follow":
-                            // The loader popup is shown before the service call and hidden after
-                            // it. Exceptions thrown by the follow call are not caught here, so the
-                            // loader would then stay visible.
-                            await PopupNavigation.Instance.PushAsync(new MainLoader(), true);
-                            await _userService.AddRalneliaMateAsync(new RalneliaMateItem()
-                            {
-                                UserId = _settingsService.UserId,
-                                MateUserId = ralneliaMate.MateUserId
-                            });
-                            await HideLoaderAsync();
-                            await PopupNavigation.Instance.PushAsync(new CheckPopup(), true);
-                            break;
+                            case "Follow":
+                                // The loader popup is shown before the service call and hidden after
+                                // it, or by the catch below when the call throws.
+                                await PopupNavigation.Instance.PushAsync(new MainLoader(), true);
+                                await _userService.AddRalneliaMateAsync(new RalneliaMateItem()
+                                {
+                                    UserId = _settingsService.UserId,
+                                    MateUserId = ralneliaMate.MateUserId
+                                });
+                                await HideLoaderAsync();
+                                await PopupNavigation.Instance.PushAsync(new CheckPopup(), true);
+                                break;
 
-                        case "Unfollow":
-                            await PopupNavigation.Instance.PushAsync(new MainLoader(), true);
-                            await _userService.RemoveRalneliaMateAsync(new RalneliaMateItem()
-                            {
-                                MateUserId = ralneliaMate.MateUserId,
-                                UserId = _settingsService.UserId
-                            });
-                            await HideLoaderAsync();
-                            await PopupNavigation.Instance.PushAsync(new CheckPopup(), true);
-                            break;
+                            case "Unfollow":
+                                await PopupNavigation.Instance.PushAsync(new MainLoader(), true);
+                                await _userService.RemoveRalneliaMateAsync(new RalneliaMateItem()
+                                {
+                                    MateUserId = ralneliaMate.MateUserId,
+                                    UserId = _settingsService.UserId
+                                });
+                                await HideLoaderAsync();
+                                await PopupNavigation.Instance.PushAsync(new CheckPopup(), true);
+                                break;
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        await HideLoaderAsync();
+                        _logService.LogError(ex, "MatePageModel-OpenRalneliaMateAsync", "");
                     }
                 }
             }
@@ -330,13 +350,15 @@ namespace ralnelia.ViewModels
                 _logService.LogError(ex, "UpdatePageModel-FilterAsync", "");
             }
         }
-        public Task OnViewAppearingAsync(VisualElement view)
+        public async Task OnViewAppearingAsync(VisualElement view)
         {
-            // Every time the view appears, the filter is reset to "ALL". The list already on
-            // screen is not reloaded, so it can still show filtered results while IsFiltered stays
-            // true.
-            FILTERBY = "ALL";
-            return Task.FromResult(true);
+            // Every time the view appears, the filter is reset to "ALL", and a filtered list is
+            // reloaded, so that the rows, IsFiltered and the pages fetched later all agree.
+            if (FILTERBY != "ALL")
+            {
+                FILTERBY = "ALL";
+                await DownloadDataAsync();
+            }
         }
         public Task OnViewDisappearingAsync(VisualElement view)
         {

@@ -46,10 +46,14 @@ namespace ralnelia.ViewModels
                     }
                     page++;
 
-                    var items = await _userService.GetPersonHighlightAsync(_personId, PAGESIZE, page);
-
-                    IsWorking = false;
-                    return items;
+                    try
+                    {
+                        return await _userService.GetPersonHighlightAsync(_personId, PAGESIZE, page);
+                    }
+                    finally
+                    {
+                        IsWorking = false;
+                    }
                 },
                 OnCanLoadMore = () =>
                 {

@@ -58,14 +58,15 @@ namespace ralnelia.ViewModels
 
                     //Custom loader
                     await PopupNavigation.Instance.PushAsync(new MainLoader());
-                    // If this call throws, the catch only logs, and HideLoaderAsync below is
-                    // skipped, so the loader popup is not hidden by this method.
+                    // If this call throws, HideLoaderAsync below is skipped and the catch hides
+                    // the loader popup.
                     Person = await _userService.GetPersonAsync(ralneliaMate.MateUserId);
                     await HideLoaderAsync();
                 }
             }
             catch (Exception ex)
             {
+                await HideLoaderAsync();
                 _logService.LogError(ex, "MateProfilePageModel-InitializeAsync", "");
             }
             finally
@@ -94,48 +95,56 @@ namespace ralnelia.ViewModels
 
         public ICommand OpenRalneliaMateCommand => new AsyncCommand(OpenRalneliaMateAsync);
         /// <summary>
-        /// Person must be loaded before this runs, because the dialog title reads FirstName and
-        /// LastName from it.
+        /// The dialog title reads FirstName and LastName from Person; a person that failed to load
+        /// gives an empty title.
         /// </summary>
         async Task OpenRalneliaMateAsync(object obj)
         {
             // The chosen action is matched by exact text below, so renaming "Follow" or "Unfollow"
             // here means changing the matching case as well.
             List<string> li = new List<string>{ "Rate (coming soon)", "Compare to Pro Player (coming soon)", "Follow", "Unfollow"};
-            string action = await DialogService.SelectActionAsync(Person.FirstName.ToUpper() + " " + Person.LastName.ToUpper(), "", li);
+            string action = await DialogService.SelectActionAsync((Person?.FirstName + " " + Person?.LastName).ToUpper(), "", li);
 
             if (action != null)
             {
-                switch (action)
+                try
                 {
-                    case "Follow":
-                        //Custom loader
-                        await PopupNavigation.Instance.PushAsync(new MainLoader());
-                        // Follow and Unfollow both send the signed-in user as UserId and the shown
-                        // person's AspNetUserId as MateUserId.
-                        var ralneliaMateObj = new RalneliaMateItem
-                        {
-                            UserId = _settingsService.UserId,
-                            MateUserId = Person.AspNetUserId
-                        };
-                        // Nothing here catches a failure, so the loader stays up and the check
-                        // popup is not shown if this call throws.
-                        await _userService.AddRalneliaMateAsync(ralneliaMateObj);
-                        await HideLoaderAsync();
-                        await PopupNavigation.Instance.PushAsync(new CheckPopup());
-                        break;
-                    case "Unfollow":
-                        //Custom loader
-                        await PopupNavigation.Instance.PushAsync(new MainLoader());
-                        var ralneliaMateObj1 = new RalneliaMateItem
-                        {
-                            MateUserId = Person.AspNetUserId,
-                            UserId = _settingsService.UserId
-                        };
-                        await _userService.RemoveRalneliaMateAsync(ralneliaMateObj1);
-                        await HideLoaderAsync();
-                        await PopupNavigation.Instance.PushAsync(new CheckPopup());
-                        break;
+                    switch (action)
+                    {
+                        case "Follow":
+                            //Custom loader
+                            await PopupNavigation.Instance.PushAsync(new MainLoader());
+                            // Follow and Unfollow both send the signed-in user as UserId and the shown
+                            // person's AspNetUserId as MateUserId.
+                            var ralneliaMateObj = new RalneliaMateItem
+                            {
+                                UserId = _settingsService.UserId,
+                                MateUserId = Person.AspNetUserId
+                            };
+                            // If this call throws, the catch below hides the loader and the check
+                            // popup is not shown.
+                            await _userService.AddRalneliaMateAsync(ralneliaMateObj);
+                            await HideLoaderAsync();
+                            await PopupNavigation.Instance.PushAsync(new CheckPopup());
+                            break;
+                        case "Unfollow":
+                            //Custom loader
+                            await PopupNavigation.Instance.PushAsync(new MainLoader());
+                            var ralneliaMateObj1 = new RalneliaMateItem
+                            {
+                                MateUserId = Person.AspNetUserId,
+                                UserId = _settingsService.UserId
+                            };
+                            await _userService.RemoveRalneliaMateAsync(ralneliaMateObj1);
+                            await HideLoaderAsync();
+                            await PopupNavigation.Instance.PushAsync(new CheckPopup());
+                            break;
+                    }
+                }
+                catch (Exception ex)
+                {
+                    await HideLoaderAsync();
+                    _logService.LogError(ex, "MateProfilePageModel-OpenRalneliaMateAsync", "");
                 }
             }
 

@@ -102,30 +102,41 @@ namespace ralnelia.ViewModels
         private async Task DownloadDataAsync()
         {
             IsBusy = true;
-            var ralneliaMates = await _userService.GetPersonFollowing(PAGESIZE, 1, Keyword, FILTERBY);
-            // A short first page means there is nothing more on the server, so the cap becomes the
-            // loaded count. A full page caps scrolling at 200 items.
-            if (ralneliaMates.Count() < PAGESIZE)
+            try
             {
-                MAXITEMS = ralneliaMates.Count();
-            }
-            else
-            {
-                MAXITEMS = 200;
-            }
-            RalneliaMates.Clear();
-            RalneliaMates.AddRange(ralneliaMates);
+                var ralneliaMates = await _userService.GetPersonFollowing(PAGESIZE, 1, Keyword, FILTERBY);
+                // A short first page means there is nothing more on the server, so the cap becomes the
+                // loaded count. A full page caps scrolling at 200 items.
+                if (ralneliaMates.Count() < PAGESIZE)
+                {
+                    MAXITEMS = ralneliaMates.Count();
+                }
+                else
+                {
+                    MAXITEMS = 200;
+                }
+                RalneliaMates.Clear();
+                RalneliaMates.AddRange(ralneliaMates);
 
-            if(FILTERBY != "ALL")
-            {
-                IsFiltered = true;
+                if(FILTERBY != "ALL")
+                {
+                    IsFiltered = true;
+                }
+                else
+                {
+                    IsFiltered = false;
+                }
+                DependencyService.Get<IForceKeyboardDismissalService>().DismissKeyboard();
             }
-            else
+            catch (Exception ex)
             {
-                IsFiltered = false;
+                // A failed download keeps the rows on screen; the page is no longer busy.
+                _logService.LogError(ex, "MateRequestPageModel-DownloadDataAsync", "");
             }
-            DependencyService.Get<IForceKeyboardDismissalService>().DismissKeyboard();
-            IsBusy = false;
+            finally
+            {
+                IsBusy = false;
+            }
         }
 
         /// <summary>
@@ -149,30 +160,38 @@ namespace ralnelia.ViewModels
 
                 if(action != null)
                 {
-                    switch (action)
+                    try
                     {
-                        case "View Profile":
-                            await NavigationService.NavigateToAsync<MateProfilePageModel>(new RalneliaMateItem
-                            {
-                                MateUserId = ralneliaMate.MateUserId
-                            });
-                            break;
-                        case "Unfollow":
-                            //Custom loader
-                            await PopupNavigation.Instance.PushAsync(new MainLoader());
-                            var ralneliaMateObj = new RalneliaMateItem
-                            {
-                                MateUserId = ralneliaMate.MateUserId,
-                                UserId = _settingsService.UserId
-                            };
-                            await _userService.RemoveRalneliaMateAsync(ralneliaMateObj);
-                            await HideLoaderAsync();
-                            await PopupNavigation.Instance.PushAsync(new CheckPopup());
+                        switch (action)
+                        {
+                            case "View Profile":
+                                await NavigationService.NavigateToAsync<MateProfilePageModel>(new RalneliaMateItem
+                                {
+                                    MateUserId = ralneliaMate.MateUserId
+                                });
+                                break;
+                            case "Unfollow":
+                                //Custom loader
+                                await PopupNavigation.Instance.PushAsync(new MainLoader());
+                                var ralneliaMateObj = new RalneliaMateItem
+                                {
+                                    MateUserId = ralneliaMate.MateUserId,
+                                    UserId = _settingsService.UserId
+                                };
+                                await _userService.RemoveRalneliaMateAsync(ralneliaMateObj);
+                                await HideLoaderAsync();
+                                await PopupNavigation.Instance.PushAsync(new CheckPopup());
 
-                            // The list is reloaded so that the person who was just unfollowed
-                            // drops out of the following list.
-                            await DownloadDataAsync();
-                            break;
+                                // The list is reloaded so that the person who was just unfollowed
+                                // drops out of the following list.
+                                await DownloadDataAsync();
+                                break;
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        await HideLoaderAsync();
+                        _logService.LogError(ex, "MateRequestPageModel-OpenRalneliaMateAsync", "");
                     }
                 }
 
@@ -215,15 +234,16 @@ namespace ralnelia.ViewModels
                 // Swaps in a fresh token source and cancels the old one, so only the last
                 // keystroke within a 1000 ms window goes on to reach SearchAsync.
                 Interlocked.Exchange(ref throttleCts, new CancellationTokenSource()).Cancel();
-                // OnlyOnRanToCompletion skips the search when the delay is cancelled. The empty
-                // catch swallows the cancellation, and it also hides any error from SearchAsync.
+                // OnlyOnRanToCompletion skips the search when the delay is cancelled, and Unwrap
+                // awaits the search itself. The empty catch swallows the cancellation; a failed
+                // search is logged by DownloadDataAsync.
                 await Task.Delay(TimeSpan.FromMilliseconds(1000), throttleCts.Token) // throttle time
                     .ContinueWith(
                         async task => await SearchAsync(),
                         CancellationToken.None,
                         TaskContinuationOptions.OnlyOnRanToCompletion,
                         TaskScheduler.FromCurrentSynchronizationContext()
-                    );
+                    ).Unwrap();
 
             }
             catch

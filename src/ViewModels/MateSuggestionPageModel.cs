@@ -102,31 +102,42 @@ namespace ralnelia.ViewModels
         private async Task DownloadDataAsync()
         {
             IsBusy = true;
-            var ralneliaMates = await _userService.GetPersonFollowers(PAGESIZE, 1, Keyword, FILTERBY);
-            // A first page with fewer than 20 rows means that page is everything there is, so
-            // paging is disabled by capping MAXITEMS at that count. Otherwise the cap is 200.
-            if(ralneliaMates.Count() < PAGESIZE)
+            try
             {
-                MAXITEMS = ralneliaMates.Count();
-            }
-            else
-            {
-                MAXITEMS = 200;
-            }
-            RalneliaMates.Clear();
-            RalneliaMates.AddRange(ralneliaMates);
+                var ralneliaMates = await _userService.GetPersonFollowers(PAGESIZE, 1, Keyword, FILTERBY);
+                // A first page with fewer than 20 rows means that page is everything there is, so
+                // paging is disabled by capping MAXITEMS at that count. Otherwise the cap is 200.
+                if(ralneliaMates.Count() < PAGESIZE)
+                {
+                    MAXITEMS = ralneliaMates.Count();
+                }
+                else
+                {
+                    MAXITEMS = 200;
+                }
+                RalneliaMates.Clear();
+                RalneliaMates.AddRange(ralneliaMates);
 
-            if (FILTERBY != "ALL")
-            {
-                IsFiltered = true;
+                if (FILTERBY != "ALL")
+                {
+                    IsFiltered = true;
+                }
+                else
+                {
+                    IsFiltered = false;
+                }
+                // Hides the keyboard after a search, so the refreshed list is not covered by it.
+                DependencyService.Get<IForceKeyboardDismissalService>().DismissKeyboard();
             }
-            else
+            catch (Exception ex)
             {
-                IsFiltered = false;
+                // A failed download keeps the rows on screen; the page is no longer busy.
+                _logService.LogError(ex, "MateSuggestionPageModel-DownloadDataAsync", "");
             }
-            // Hides the keyboard after a search, so the refreshed list is not covered by it.
-            DependencyService.Get<IForceKeyboardDismissalService>().DismissKeyboard();
-            IsBusy = false;
+            finally
+            {
+                IsBusy = false;
+            }
         }
 
         /// <summary>
@@ -151,45 +162,53 @@ namespace ralnelia.ViewModels
 
                 if (action != null)
                 {
-                    switch (action)
+                    try
                     {
-                        case "View Profile":
-                            await NavigationService.NavigateToAsync<MateProfilePageModel>(new RalneliaMateItem
-                            {
-                                MateUserId = ralneliaMate.MateUserId
-                            });
-                            break;
-                        case "Follow":
-                            //Custom loader
-                            await PopupNavigation.Instance.PushAsync(new MainLoader());
-                            var ralneliaMateObj = new RalneliaMateItem
-                            {
-                                UserId = _settingsService.UserId,
-                                MateUserId = ralneliaMate.MateUserId
-                            };
-                            // If this call throws, no handler catches it here, so the loader popup
-                            // stays open and the reload below is skipped.
-                            await _userService.AddRalneliaMateAsync(ralneliaMateObj);
-                            await HideLoaderAsync();
-                            await PopupNavigation.Instance.PushAsync(new CheckPopup());
+                        switch (action)
+                        {
+                            case "View Profile":
+                                await NavigationService.NavigateToAsync<MateProfilePageModel>(new RalneliaMateItem
+                                {
+                                    MateUserId = ralneliaMate.MateUserId
+                                });
+                                break;
+                            case "Follow":
+                                //Custom loader
+                                await PopupNavigation.Instance.PushAsync(new MainLoader());
+                                var ralneliaMateObj = new RalneliaMateItem
+                                {
+                                    UserId = _settingsService.UserId,
+                                    MateUserId = ralneliaMate.MateUserId
+                                };
+                                // If this call throws, the catch below hides the loader popup and the
+                                // reload below is skipped.
+                                await _userService.AddRalneliaMateAsync(ralneliaMateObj);
+                                await HideLoaderAsync();
+                                await PopupNavigation.Instance.PushAsync(new CheckPopup());
 
-                            // The list is reloaded after the change so that it reflects the
-                            // server's state.
-                            await DownloadDataAsync();
-                            break;
-                        case "Unfollow":
-                            //Custom loader
-                            await PopupNavigation.Instance.PushAsync(new MainLoader());
-                            var ralneliaMateObj1 = new RalneliaMateItem
-                            {
-                                MateUserId = ralneliaMate.MateUserId,
-                                UserId = _settingsService.UserId
-                            };
-                            await _userService.RemoveRalneliaMateAsync(ralneliaMateObj1);
-                            await HideLoaderAsync();
-                            await PopupNavigation.Instance.PushAsync(new CheckPopup());
-                            await DownloadDataAsync();
-                            break;
+                                // The list is reloaded after the change so that it reflects the
+                                // server's state.
+                                await DownloadDataAsync();
+                                break;
+                            case "Unfollow":
+                                //Custom loader
+                                await PopupNavigation.Instance.PushAsync(new MainLoader());
+                                var ralneliaMateObj1 = new RalneliaMateItem
+                                {
+                                    MateUserId = ralneliaMate.MateUserId,
+                                    UserId = _settingsService.UserId
+                                };
+                                await _userService.RemoveRalneliaMateAsync(ralneliaMateObj1);
+                                await HideLoaderAsync();
+                                await PopupNavigation.Instance.PushAsync(new CheckPopup());
+                                await DownloadDataAsync();
+                                break;
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        await HideLoaderAsync();
+                        _logService.LogError(ex, "MateSuggestionPageModel-OpenRalneliaMateAsync", "");
                     }
                 }
             }
@@ -227,15 +246,15 @@ namespace ralnelia.ViewModels
                 // of the earlier keystroke.
                 Interlocked.Exchange(ref throttleCts, new CancellationTokenSource()).Cancel();
                 // The continuation runs on the captured UI context because DownloadDataAsync
-                // changes bound collections. A cancelled delay skips it because of
-                // OnlyOnRanToCompletion.
+                // changes bound collections, and Unwrap awaits it. A cancelled delay skips it
+                // because of OnlyOnRanToCompletion.
                 await Task.Delay(TimeSpan.FromMilliseconds(1000), throttleCts.Token) // throttle time
                     .ContinueWith(
                         async task => await SearchAsync(),
                         CancellationToken.None,
                         TaskContinuationOptions.OnlyOnRanToCompletion,
                         TaskScheduler.FromCurrentSynchronizationContext()
-                    );
+                    ).Unwrap();
 
             }
             catch

@@ -32,7 +32,8 @@ namespace ralnelia.Views
 			base.OnAppearing();
 
 			// Messages from HomePageModel carry a tab index; an index with no matching case leaves
-			// the current tab unchanged.
+			// the current tab unchanged. The subscription of an earlier appearance is replaced.
+			MessagingCenter.Unsubscribe<HomePageModel, int>(this, "ChangeTab");
 			MessagingCenter.Subscribe<HomePageModel, int>(this, "ChangeTab",
 			(sender, arg) =>
 			{
@@ -44,7 +45,7 @@ namespace ralnelia.Views
 					case 1:
 						CurrentPage = ProfileView;
 						break;
-					case 5:
+					case 2:
 						CurrentPage = RewardView;
 						break;
 					case 3:

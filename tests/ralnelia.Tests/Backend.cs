@@ -144,6 +144,21 @@ namespace ralnelia.Tests
             return client.PostAsync(route, content).Result.Content.ReadAsStringAsync().Result;
         }
 
+        /// <summary>Runs the action with the app's requests sent to a loopback port that nothing listens on.</summary>
+        public void Unreachable(Action action)
+        {
+            var port = FreePort();
+            GlobalSetting.Instance.BaseEndpoint = $"http://127.0.0.1:{port}/";
+            try
+            {
+                action();
+            }
+            finally
+            {
+                GlobalSetting.Instance.BaseEndpoint = Api;
+            }
+        }
+
         /// <summary>The popup stacks (type names) that the action passed through.</summary>
         public static List<string> Popups(Action action)
         {

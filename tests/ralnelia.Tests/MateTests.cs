@@ -189,6 +189,58 @@ namespace ralnelia.Tests
             }
             Assert.Contains($"list ({rows} rows)", screen);
             Assert.Equal(rows == 1, screen.Contains("label \"Filtered\""));
+
+            // Coming back to the list resets the filter, and the rows with it.
+            phone.Send("tab Profile");
+            screen = phone.Send("tab tmBallers");
+            Assert.Contains("list (2 rows)", screen);
+            Assert.DoesNotContain("label \"Filtered\"", screen);
+        }
+
+        [Theory]
+        [InlineData("tmBallers", "Search tmBallers", "Follow")]
+        [InlineData("Following", "Search the players you follow", "Unfollow")]
+        [InlineData("Followers", "Search your followers", "Follow")]
+        public void AListThatCannotReachTheServerKeepsItsRowsAndHidesItsLoader(string list, string search, string action)
+        {
+            var me = _backend.NewPlayer("Me" + Tag());
+            var mate = _backend.NewPlayer("Off" + Tag());
+            Follow(me, mate);
+            Follow(mate, me);
+            using var phone = Open(me);
+            phone.Send("tab tmBallers");
+            if (list != "tmBallers")
+            {
+                phone.Send("tap " + list);
+            }
+
+            _backend.Unreachable(() =>
+            {
+                var screen = phone.Send($"type \"{search}\" Off");
+                Assert.Contains("popup shown: NetworkErrorPopup", screen);
+                Assert.DoesNotContain("refreshing", screen);
+                phone.Send("row 1");
+                Assert.DoesNotContain("popup: MainLoader", phone.Send("answer " + action));
+            });
+            Assert.Empty(phone.Errors);
+        }
+
+        [Fact]
+        public void AProfileThatCannotReachTheServerHidesItsLoader()
+        {
+            var name = "Lo" + Tag();
+            _backend.NewPlayer(name);
+            using var phone = Open(_backend.NewPlayer("Me" + Tag()));
+            OpenProfile(phone, name);
+
+            _backend.Unreachable(() =>
+            {
+                phone.Send("tap \"Follow / Unfollow\"");
+                Assert.DoesNotContain("popup: MainLoader", phone.Send("answer Follow"));
+                phone.Send("back");
+                Assert.DoesNotContain("popup: MainLoader", phone.Send("tap Profile"));
+            });
+            Assert.Empty(phone.Errors);
         }
 
         [Theory]

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Threading;
 using Com.OneSignal;
 using Host;
@@ -250,22 +248,14 @@ namespace ralnelia.Tests
         public void ARequestThatCannotReachTheServerShowsNetworkErrorPopupForASecond()
         {
             using var phone = _backend.NewPhone();
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            GlobalSetting.Instance.BaseEndpoint = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
-            listener.Stop();
-            try
+            _backend.Unreachable(() =>
             {
                 var screen = SignIn(phone, NewEmail(), "secret1");
 
                 Assert.Contains("popup shown: NetworkErrorPopup\n", screen);
                 Assert.Contains("\npage: LoginPage", screen);
                 Assert.Empty(PopupNavigation.Instance.PopupStack);
-            }
-            finally
-            {
-                GlobalSetting.Instance.BaseEndpoint = _backend.Api;
-            }
+            });
         }
     }
 }
