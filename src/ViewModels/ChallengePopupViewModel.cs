@@ -255,8 +255,8 @@ namespace ralnelia.ViewModels
                     PersonHighlightItem.HighlightCaption = Caption.Value;
                     await ShowLoaderAsync();
 
-                        // Stays empty if CommandType matches none of the three cases or the upload
-                        // fails, and that empty string is then shown as the alert text.
+                        // Stays empty if CommandType matches none of the three cases, and that empty
+                        // string is then shown as the alert text; a failed upload shows its error.
                         string response = "";
                     ShowAddButton = false;
                     DeviceDisplay.KeepScreenOn = true;
@@ -333,7 +333,8 @@ namespace ralnelia.ViewModels
                         }
                         catch (Exception e)
                         {
-
+                            _logService.LogError(e, nameof(ChallengePopupViewModel) + "-" + nameof(SaveAsync), sb.ToString());
+                            response = e.Message;
                         }
                     }
 
@@ -362,8 +363,11 @@ namespace ralnelia.ViewModels
             }
             catch(Exception ex)
             {
-                // If an error happens after KeepScreenOn was set, this path does not reset it or
-                // the add button.
+                // An error after KeepScreenOn was set restores it and the add button, so the
+                // popup can be used to try again.
+                ShowProgress = false;
+                ShowAddButton = true;
+                DeviceDisplay.KeepScreenOn = false;
                 await HideLoaderAsync();
                 _logService.LogError(ex, nameof(ChallengePopupViewModel)+ "-" + nameof(SaveAsync), sb.ToString());
 

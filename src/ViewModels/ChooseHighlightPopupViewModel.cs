@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
 using ralnelia.Models;
+using ralnelia.Services.Logging;
 using ralnelia.Services.Settings;
 using ralnelia.Services.User;
 using ralnelia.ViewModels.Base;
@@ -16,6 +17,7 @@ namespace ralnelia.ViewModels
     /// </summary>
     public class ChooseHighlightPopupViewModel : BaseViewModel
     {
+        private readonly ILogService _logService;
         private readonly ISettingsService _settingsService;
         private readonly IUserService _userService;
 
@@ -25,6 +27,7 @@ namespace ralnelia.ViewModels
 
         public ChooseHighlightPopupViewModel()
         {
+            _logService = ViewModelLocator.Resolve<ILogService>();
             _settingsService = ViewModelLocator.Resolve<ISettingsService>();
             _userService = ViewModelLocator.Resolve<IUserService>();
         }
@@ -78,7 +81,7 @@ namespace ralnelia.ViewModels
             }
             catch (Exception e)
             {
-
+                _logService.LogError(e, "ChooseHighlightPopupViewModel-DownloadDataAsync", "");
             }
             IsBusy = false;
         }
@@ -112,9 +115,11 @@ namespace ralnelia.ViewModels
                 PersonHighlightItems = items;
 
             }
-            catch
+            catch (Exception ex)
             {
-
+                // The page was not loaded, so the next scroll asks for it again.
+                CURRENTPAGENO--;
+                _logService.LogError(ex, "ChooseHighlightPopupViewModel-MoreItemAsync", "");
             }
         }
 
@@ -189,9 +194,12 @@ namespace ralnelia.ViewModels
                     SelectedItem = null;
                 }
             }
-            catch
+            catch (Exception ex)
             {
                 await HideLoaderAsync();
+                SelectedItem = null;
+                _logService.LogError(ex, "ChooseHighlightPopupViewModel-SelectedItemAsync", "");
+                await DialogService.ShowAlertAsync(ex.Message, "", "OK");
             }
         }
 

@@ -85,12 +85,14 @@ namespace ralnelia.ViewModels
                 IsBusy = true;
                 CURRENTPAGENO = 1;
                 CommentItems = await _updateFeedService.GetMasterCommentsAsync(UpdateFeedItem.MasterChallengeId, PAGESIZE, CURRENTPAGENO);
-                // Not reached if the fetch throws, so IsBusy stays true after a failed load.
-                IsBusy = false;
             }
-            catch
+            catch (Exception ex)
             {
-
+                _logService.LogError(ex, "MasterChallengeCommentPageModel-DownloadDataAsync", "");
+            }
+            finally
+            {
+                IsBusy = false;
             }
 
         }
@@ -128,9 +130,11 @@ namespace ralnelia.ViewModels
                 items.AddRange(list);
                 CommentItems = items;
             }
-            catch
+            catch (Exception ex)
             {
-
+                // The page was not loaded, so the next scroll asks for it again.
+                CURRENTPAGENO--;
+                _logService.LogError(ex, "MasterChallengeCommentPageModel-MoreItemAsync", "");
             }
         }
 
@@ -186,9 +190,11 @@ namespace ralnelia.ViewModels
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                await HideLoaderAsync();
+                _logService.LogError(ex, "MasterChallengeCommentPageModel-SaveCommentAsync", "");
+                await DialogService.ShowAlertAsync(ex.Message, "Comment", "OK");
             }
         }
 
@@ -228,9 +234,11 @@ namespace ralnelia.ViewModels
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
                 await HideLoaderAsync();
+                _logService.LogError(ex, "MasterChallengeCommentPageModel-OpenSubMenuAsync", "");
+                await DialogService.ShowAlertAsync(ex.Message, "Comment", "OK");
             }
         }
 

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using ralnelia.Models;
+using ralnelia.Services.Logging;
 using ralnelia.Services.Settings;
 using ralnelia.Services.UpdateFeed;
 using ralnelia.Services.User;
@@ -19,6 +20,7 @@ namespace ralnelia.ViewModels
     public class MasterChallengeUpdatePageModel : BaseViewModel, IHandleViewAppearing, IHandleViewDisappearing
     {
 
+        private readonly ILogService _logService;
         private readonly IUpdateFeedService _updateFeedService;
         private readonly IUserService _userService;
         private readonly ISettingsService _settingsService;
@@ -27,6 +29,7 @@ namespace ralnelia.ViewModels
 
         public MasterChallengeUpdatePageModel()
         {
+            _logService = ViewModelLocator.Resolve<ILogService>();
             _updateFeedService = ViewModelLocator.Resolve<IUpdateFeedService>();
             _userService = ViewModelLocator.Resolve<IUserService>();
             _settingsService = ViewModelLocator.Resolve<ISettingsService>();
@@ -92,12 +95,14 @@ namespace ralnelia.ViewModels
                 // per device and expires with that entry.
                 items.ToList().ForEach(m => { m.IsVotedLink1 = MonkeyCache.FileStore.Barrel.Current.Exists($"mastervoted-{m.MasterChallengeId}-{m.PersonHighlightId}"); });
                 UpdateFeedItems = items;
-                // Not reached if the fetch throws, so IsBusy stays true after a failed load.
-                IsBusy = false;
             }
-            catch
+            catch (Exception ex)
             {
-
+                _logService.LogError(ex, "MasterChallengeUpdatePageModel-DownloadDataAsync", "");
+            }
+            finally
+            {
+                IsBusy = false;
             }
 
         }
@@ -127,9 +132,11 @@ namespace ralnelia.ViewModels
                 UpdateFeedItems = items;
 
             }
-            catch
+            catch (Exception ex)
             {
-
+                // The page was not loaded, so the next scroll asks for it again.
+                CURRENTPAGENO--;
+                _logService.LogError(ex, "MasterChallengeUpdatePageModel-MoreItemAsync", "");
             }
         }
 
@@ -155,6 +162,9 @@ namespace ralnelia.ViewModels
                         // Written only after the server confirms, and kept for 30 days; the key
                         // must match the one read in DownloadDataAsync.
                         MonkeyCache.FileStore.Barrel.Current.Add(key: $"mastervoted-{feedItem.MasterChallengeId}-{feedItem.PersonHighlightId}", data: "True", expireIn: TimeSpan.FromDays(30));
+                        // The list is set again so that the entry shows as voted at once.
+                        feedItem.IsVotedLink1 = true;
+                        UpdateFeedItems = UpdateFeedItems.ToList();
                     }
                     else
                     {
@@ -162,9 +172,11 @@ namespace ralnelia.ViewModels
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
                 await HideLoaderAsync();
+                _logService.LogError(ex, "MasterChallengeUpdatePageModel-VoteAsync", "");
+                await DialogService.ShowAlertAsync(ex.Message, "", "OK");
             }
         }
 

@@ -121,21 +121,31 @@ namespace ralnelia.ViewModels
         private async Task DownloadDataAsync()
         {
             IsBusy = true;
-            var items = await _updateFeedService.GetCommentsAsync(PersonUpdate.Id, PAGESIZE, 1);
-            // Fewer than a full page means every comment was returned, so the count itself is the
-            // maximum.
-            if (items.Count() < PAGESIZE)
+            try
             {
-                MAXITEMS = items.Count();
-            }
-            else
-            {
-                MAXITEMS = PAGESIZE;
-            }
+                var items = await _updateFeedService.GetCommentsAsync(PersonUpdate.Id, PAGESIZE, 1);
+                // Fewer than a full page means every comment was returned, so the count itself is the
+                // maximum.
+                if (items.Count() < PAGESIZE)
+                {
+                    MAXITEMS = items.Count();
+                }
+                else
+                {
+                    MAXITEMS = PAGESIZE;
+                }
 
 
-            this.CommentItems = items.ToList();
-            IsBusy = false;
+                this.CommentItems = items.ToList();
+            }
+            catch (System.Exception ex)
+            {
+                _logService.LogError(ex, "UpdateCommentPageModel-DownloadDataAsync", "");
+            }
+            finally
+            {
+                IsBusy = false;
+            }
         }
 
         public ICommand RefreshCommand
@@ -209,8 +219,8 @@ namespace ralnelia.ViewModels
             }
         }
         /// <summary>
-        /// Failures are only logged, so the user sees nothing if the call throws; the loader popup
-        /// may then stay open because HideLoaderAsync is skipped.
+        /// A failure hides the loader popup, is logged and is shown to the user; the comment stays
+        /// in the box.
         /// </summary>
         private async Task SaveCommentAsync()
         {
@@ -242,7 +252,9 @@ namespace ralnelia.ViewModels
             }
             catch (System.Exception ex)
             {
+                await HideLoaderAsync();
                 _logService.LogError(ex, "savecommentasync", "");
+                await DialogService.ShowAlertAsync(ex.Message, "Comment", "OK");
 
 
             }

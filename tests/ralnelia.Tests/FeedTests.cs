@@ -210,6 +210,52 @@ namespace ralnelia.Tests
             }
         }
 
+        /// <summary>A comment or a challenge that cannot reach the server: the loader goes, and the user is told.</summary>
+        [Theory]
+        [InlineData("Comment", null)]
+        [InlineData("Comment", Master)]
+        [InlineData("Accept", "Upload Link to a Post or Web Site")]
+        [InlineData("Accept", "Upload a Photo")]
+        public void WhatCannotReachTheServerHidesTheLoaderAndCanBeTriedAgain(string button, string choice)
+        {
+            var tag = Tag();
+            Highlight(_backend.NewPlayer("Ann"), tag);
+            var photo = Path.Combine(Path.GetTempPath(), tag + ".png");
+            File.WriteAllText(photo, "photo");
+            using var phone = Search(_backend.NewPlayer("Bob"), choice == Master ? Master : tag);
+            var screen = phone.Send("tap " + button);
+            if (button == "Accept")
+            {
+                phone.Send($"answer \"{choice}\"");
+                phone.Send(choice == "Upload a Photo" ? "file " + photo : "type \"Link to a post\" https://example.com/" + tag);
+                phone.Send("pick \"Highlight type\" Block");
+                phone.Send("toggle " + Number(phone.Send("type Caption Block " + tag), "switch"));
+            }
+            else
+            {
+                phone.Send("type \"Write a comment\" Nice " + tag);
+            }
+
+            _backend.Unreachable(() =>
+            {
+                screen = phone.Send("tap " + (button == "Accept" ? "Submit" : "Post"));
+                Assert.DoesNotMatch("popup: .*MainLoader", screen);
+                Assert.DoesNotMatch("dialog alert \"[^\"]*\": *(\n|$)", screen);
+                Assert.False(Xamarin.Essentials.DeviceDisplay.KeepScreenOn);
+                if (choice != "Upload Link to a Post or Web Site")
+                {
+                    Assert.Contains("dialog alert", screen);
+                    screen = phone.Send("answer OK");
+                }
+                Assert.Contains(button == "Accept" ? "button \"Submit\"" : "entry \"Write a comment\" = \"Nice", screen);
+                if (button == "Comment")
+                {
+                    Assert.DoesNotContain("refreshing", phone.Send("refresh"));
+                }
+            });
+            Assert.Empty(phone.Errors);
+        }
+
         static string Tag()
         {
             return "t" + Guid.NewGuid().ToString("N").Substring(0, 8);
