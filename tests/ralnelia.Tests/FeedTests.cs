@@ -223,7 +223,7 @@ namespace ralnelia.Tests
             var photo = Path.Combine(Path.GetTempPath(), tag + ".png");
             File.WriteAllText(photo, "photo");
             using var phone = Search(_backend.NewPlayer("Bob"), choice == Master ? Master : tag);
-            var screen = phone.Send("tap " + button);
+            phone.Send("tap " + button);
             if (button == "Accept")
             {
                 phone.Send($"answer \"{choice}\"");
@@ -238,7 +238,7 @@ namespace ralnelia.Tests
 
             _backend.Unreachable(() =>
             {
-                screen = phone.Send("tap " + (button == "Accept" ? "Submit" : "Post"));
+                var screen = phone.Send("tap " + (button == "Accept" ? "Submit" : "Post"));
                 Assert.DoesNotMatch("popup: .*MainLoader", screen);
                 Assert.DoesNotMatch("dialog alert \"[^\"]*\": *(\n|$)", screen);
                 Assert.False(Xamarin.Essentials.DeviceDisplay.KeepScreenOn);
