@@ -46,7 +46,7 @@ namespace ralnelia
             }
             catch (HttpRequestException ex)
             {
-                // The request service has shown NetworkErrorPopup; the splash page stays.
+                // The request service has shown NetworkErrorPopup.
                 ViewModelLocator.Resolve<ILogService>().LogError(ex, "App-Start", "");
             }
         }

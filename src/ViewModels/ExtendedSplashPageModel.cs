@@ -6,6 +6,7 @@ using Plugin.Settings;
 using System;
 using ralnelia.Services.Settings;
 using Plugin.LatestVersion;
+using ralnelia.Services.Logging;
 
 namespace ralnelia.ViewModels
 {
@@ -17,11 +18,13 @@ namespace ralnelia.ViewModels
     {
         IUserService _userService;
         ISettingsService _settingsService;
+        ILogService _logService;
 
         public ExtendedSplashPageModel()
         {
             _userService = ViewModelLocator.Resolve<IUserService>();
             _settingsService = ViewModelLocator.Resolve<ISettingsService>();
+            _logService = ViewModelLocator.Resolve<ILogService>();
         }
 
         public override async Task InitializeAsync(object navigationData)
@@ -31,8 +34,17 @@ namespace ralnelia.ViewModels
             // Reset before the settings load so pages that check UpdateLoaded, such as the
             // highlights page, load their data on first use.
             _settingsService.UpdateLoaded = false;
-            await _userService.GetServerSettingsAsync();
-            var latestVersion = await CrossLatestVersion.Current.IsUsingLatestVersion();
+            var latestVersion = true;
+            try
+            {
+                await _userService.GetServerSettingsAsync();
+                latestVersion = await CrossLatestVersion.Current.IsUsingLatestVersion();
+            }
+            catch (Exception ex)
+            {
+                // Offline, or the check failed: the app starts without it.
+                _logService.LogError(ex, "ExtendedSplashPageModel-InitializeAsync", "");
+            }
             
             // Accepting the update opens the store and never calls InitAsync, so the app stays on
             // the splash page.

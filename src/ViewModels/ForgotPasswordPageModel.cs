@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Rg.Plugins.Popup.Services;
+using ralnelia.Services.Logging;
 using ralnelia.Services.User;
 using ralnelia.ViewModels.Base;
 using ralnelia.Validations;
@@ -114,45 +115,56 @@ namespace ralnelia.ViewModels
 		{
 			
 			IsBusy = true;
-
-			// Returns without calling the service if any field fails; each field's messages were
-			// already set by Validate.
-			if (!Validate())
+			try
 			{
-				return;
-			}
+				// Returns without calling the service if any field fails; each field's messages were
+				// already set by Validate.
+				if (!Validate())
+				{
+					return;
+				}
 
-			// The confirm field only has a non-empty rule, so matching is checked here. It uses
-			// untrimmed values, so entries differing only in surrounding spaces count as a
-			// mismatch.
-			if (Password.Value != ConfirmPassword.Value)
+				// The confirm field only has a non-empty rule, so matching is checked here. It uses
+				// untrimmed values, so entries differing only in surrounding spaces count as a
+				// mismatch.
+				if (Password.Value != ConfirmPassword.Value)
+				{
+					await DialogService.ShowAlertAsync("Passwords do not match", "Forgot password", "OK");
+					return;
+
+				}
+
+				await PopupNavigation.Instance.PushAsync(new Views.PopupMenu.MainLoader(), true);
+
+				var response = await ViewModelLocator.Resolve<IUserService>().ForgotPasswordAsync(Email.Value.Trim(), Password.Value.Trim());
+				// Hidden before the result check so the loader is dismissed on both success and
+				// failure.
+				await HideLoaderAsync();
+				// Any reply other than exactly "SUCCESS" is treated as an error, and the reply itself
+				// is shown as the message.
+				if (response != "SUCCESS")
+				{
+					await DialogService.ShowAlertAsync(response,"Forgot password", "OK");
+					return;
+				}
+
+				await DialogService.ShowAlertAsync("Please check your email and click the link to reset password", "Forgot password", "OK");
+				IsValid = true;
+				IsLogin = true;
+				IsBusy = false;
+
+				await NavigationService.NavigateToAsync<LoginPageModel>();
+				await NavigationService.RemoveBackStackAsync();
+			}
+			catch (Exception ex)
 			{
-				await DialogService.ShowAlertAsync("Passwords do not match", "Forgot password", "OK");
-				return;
-
+				await HideLoaderAsync();
+				ViewModelLocator.Resolve<ILogService>().LogError(ex, "ForgotPasswordPageModel-RegisterAsync", "");
 			}
-
-			await PopupNavigation.Instance.PushAsync(new Views.PopupMenu.MainLoader(), true);
-
-			var response = await ViewModelLocator.Resolve<IUserService>().ForgotPasswordAsync(Email.Value.Trim(), Password.Value.Trim());
-			// Hidden before the result check so the loader is dismissed on both success and
-			// failure.
-			await HideLoaderAsync();
-			// Any reply other than exactly "SUCCESS" is treated as an error, and the reply itself
-			// is shown as the message.
-			if (response != "SUCCESS")
+			finally
 			{
-				await DialogService.ShowAlertAsync(response,"Forgot password", "OK");
-				return;
+				IsBusy = false;
 			}
-
-			await DialogService.ShowAlertAsync("Please check your email and click the link to reset password", "Forgot password", "OK");
-			IsValid = true;
-			IsLogin = true;
-			IsBusy = false;
-
-			await NavigationService.NavigateToAsync<LoginPageModel>();
-			await NavigationService.RemoveBackStackAsync();
 			
 		}
 		public override Task InitializeAsync(object navigationData)

@@ -183,87 +183,97 @@ namespace ralnelia.ViewModels
 
         #region --Overrides--
         /// <summary>
-        /// There is no try/catch here. A failed service call, or a null Person, throws to the
-        /// caller and leaves IsBusy true.
+        /// A failed service call, or a null Person, is logged; IsBusy is cleared either way.
         /// </summary>
         public override async Task InitializeAsync(object navigationData)
         {
-            _logService.LogDebug("PersonProfileStylePageModel-InitializeAsync", "", "PERSONPROFILESTYLEPAGEMODEL");
-            IsBusy = true;
-            Person = await _userService.GetPersonAsync();
-            // Each lookup list is fetched only when empty, so a reload from the leave prompt
-            // reuses them.
-            if (GameStyleList is null ||  !GameStyleList.Any())
+            try
             {
-                var list = await _userService.GetLookupItemsAsync("playingstylegamestyle");
-                GameStyleList = list.Select(s => s.LookupValue).ToList() ;
-            }
-            // Null values become empty strings. Setting them flips HASUNSAVEDCHANGES, and the
-            // reset at the end of the method undoes that.
-            if (string.IsNullOrEmpty(Person.GameStyle1))
-            {
-                SelectedGameStyle = "";
-            }
-            else
-            {
-                SelectedGameStyle = Person.GameStyle1;
-            }
-            if (string.IsNullOrEmpty(Person.GameStyle2))
-            {
-                SelectedGameStyle2 = "";
-            }
-            else
-            {
-                SelectedGameStyle2 = Person.GameStyle2;
-            }
+                _logService.LogDebug("PersonProfileStylePageModel-InitializeAsync", "", "PERSONPROFILESTYLEPAGEMODEL");
+                IsBusy = true;
+                Person = await _userService.GetPersonAsync();
+                // Each lookup list is fetched only when empty, so a reload from the leave prompt
+                // reuses them.
+                if (GameStyleList is null ||  !GameStyleList.Any())
+                {
+                    var list = await _userService.GetLookupItemsAsync("playingstylegamestyle");
+                    GameStyleList = list.Select(s => s.LookupValue).ToList() ;
+                }
+                // Null values become empty strings. Setting them flips HASUNSAVEDCHANGES, and the
+                // reset at the end of the method undoes that.
+                if (string.IsNullOrEmpty(Person.GameStyle1))
+                {
+                    SelectedGameStyle = "";
+                }
+                else
+                {
+                    SelectedGameStyle = Person.GameStyle1;
+                }
+                if (string.IsNullOrEmpty(Person.GameStyle2))
+                {
+                    SelectedGameStyle2 = "";
+                }
+                else
+                {
+                    SelectedGameStyle2 = Person.GameStyle2;
+                }
 
-            if (FavoritePlayList is null ||  !FavoritePlayList.Any())
-            {
-                var list = await _userService.GetLookupItemsAsync("playingstyleplay");
-                FavoritePlayList = list.Select(s => s.LookupValue).ToList() ;
-            }
-            if (string.IsNullOrEmpty(Person.FavoritePlay1))
-            {
-                SelectedFavoritePlay = "";
-            }
-            else
-            {
-                SelectedFavoritePlay = Person.FavoritePlay1;
-            }
-            if (string.IsNullOrEmpty(Person.FavoritePlay2))
-            {
-                SelectedFavoritePlay2 = "";
-            }
-            else
-            {
-                SelectedFavoritePlay2 = Person.FavoritePlay2;
-            }
+                if (FavoritePlayList is null ||  !FavoritePlayList.Any())
+                {
+                    var list = await _userService.GetLookupItemsAsync("playingstyleplay");
+                    FavoritePlayList = list.Select(s => s.LookupValue).ToList() ;
+                }
+                if (string.IsNullOrEmpty(Person.FavoritePlay1))
+                {
+                    SelectedFavoritePlay = "";
+                }
+                else
+                {
+                    SelectedFavoritePlay = Person.FavoritePlay1;
+                }
+                if (string.IsNullOrEmpty(Person.FavoritePlay2))
+                {
+                    SelectedFavoritePlay2 = "";
+                }
+                else
+                {
+                    SelectedFavoritePlay2 = Person.FavoritePlay2;
+                }
 
-            if (PreferredRoleInCourtList is null ||  !PreferredRoleInCourtList.Any())
-            {
-                var list = await _userService.GetLookupItemsAsync("playingstylerole");
-                PreferredRoleInCourtList = list.Select(s => s.LookupValue).ToList() ;
-            }
-            if (string.IsNullOrEmpty(Person.PreferredRoleInCourt1))
-            {
-                SelectedPreferredRoleInCourt = "";
-            }
-            else
-            {
-                SelectedPreferredRoleInCourt = Person.PreferredRoleInCourt1;
-            }
-            if (string.IsNullOrEmpty(Person.PreferredRoleInCourt2))
-            {
-                SelectedPreferredRoleInCourt2 = "";
-            }
-            else
-            {
-                SelectedPreferredRoleInCourt2 = Person.PreferredRoleInCourt2;
-            }
+                if (PreferredRoleInCourtList is null ||  !PreferredRoleInCourtList.Any())
+                {
+                    var list = await _userService.GetLookupItemsAsync("playingstylerole");
+                    PreferredRoleInCourtList = list.Select(s => s.LookupValue).ToList() ;
+                }
+                if (string.IsNullOrEmpty(Person.PreferredRoleInCourt1))
+                {
+                    SelectedPreferredRoleInCourt = "";
+                }
+                else
+                {
+                    SelectedPreferredRoleInCourt = Person.PreferredRoleInCourt1;
+                }
+                if (string.IsNullOrEmpty(Person.PreferredRoleInCourt2))
+                {
+                    SelectedPreferredRoleInCourt2 = "";
+                }
+                else
+                {
+                    SelectedPreferredRoleInCourt2 = Person.PreferredRoleInCourt2;
+                }
 
-            // This must stay after all the Selected* assignments. Each of them marks the page
-            // dirty, and only this reset makes a freshly loaded page count as clean.
-            HASUNSAVEDCHANGES = false;
+                // This must stay after all the Selected* assignments. Each of them marks the page
+                // dirty, and only this reset makes a freshly loaded page count as clean.
+                HASUNSAVEDCHANGES = false;
+            }
+            catch (Exception ex)
+            {
+                _logService.LogError(ex, "PersonProfileStylePageModel-InitializeAsync", "");
+            }
+            finally
+            {
+                IsBusy = false;
+            }
 
         }
         #endregion
@@ -275,8 +285,8 @@ namespace ralnelia.ViewModels
             try
             {
                 IsBusy = true;
-                // The flag is cleared before the call, so a failed save still counts as clean. The
-                // values remain on screen.
+                // The flag is cleared before the call and set again if the save fails, so leaving
+                // then still asks to save. The values remain on screen.
                 HASUNSAVEDCHANGES = false;
                 // The user id and all six picks are copied from the backing fields into Person
                 // before the upsert.
@@ -299,7 +309,9 @@ namespace ralnelia.ViewModels
             catch (Exception ex)
             {
                 await HideLoaderAsync();
+                HASUNSAVEDCHANGES = true;
                 _logService.LogError(ex, "ProfilePageModel-SaveAsync", "");
+                await DialogService.ShowAlertAsync(ex.Message, "Playing style", "OK");
             }
             finally
             {

@@ -110,7 +110,7 @@ namespace ralnelia.ViewModels
                     }
                     // The picked photo is scaled to 90 percent of its size and re-encoded at
                     // quality 92.
-                    var file = await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions
+                    using var file = await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions
                     {
                         PhotoSize = PhotoSize.Custom,
                         CustomPhotoSize = 90,
@@ -120,8 +120,8 @@ namespace ralnelia.ViewModels
                     if (file == null)
                         return;
 
-                    // The returned stream is copied into memory and is never disposed here.
-                    var stream = file.GetStreamWithImageRotatedForExternalStorage();
+                    // The returned stream is copied into memory and disposed with the file.
+                    using var stream = file.GetStreamWithImageRotatedForExternalStorage();
                     byte[] bArray;
                     using (var memoryStream = new MemoryStream())
                     {
@@ -145,6 +145,9 @@ namespace ralnelia.ViewModels
                     // so CardUrl always matches what the server stored.
                     var response = await _userService.GetPersonAsync();
                     CardUrl = response.CardImageUrl;
+                    // The downloaded card is the old one: the next download fetches the new one.
+                    File.Delete(Path.Combine(FileSystem.CacheDirectory, "ralneliaCard.png"));
+                    await CachedImage.InvalidateCache(CardUrl?.Replace("thumbnail", ""), FFImageLoading.Cache.CacheType.All, true);
                     await HideLoaderAsync();
                     // The success popup appears only after the loader is hidden. On any exception
                     // the catch hides the loader and the user sees no message.
@@ -266,8 +269,7 @@ namespace ralnelia.ViewModels
                     // The card is always written to one fixed file name in the cache directory.
                     string filename = Path.Combine(path1: FileSystem.CacheDirectory, path2: "ralneliaCard.png");
                     // If the file already exists it is shared as it is, without downloading again.
-                    // After a new upload this can share the previous card until the cache is
-                    // cleared.
+                    // A new upload deletes it.
                     if (File.Exists(path: filename))
                     {
                         await Share.RequestAsync(new ShareFileRequest
@@ -281,7 +283,7 @@ namespace ralnelia.ViewModels
                     var imgUrl = CardUrl.Replace(oldValue: "thumbnail", newValue: "");
                     // FFImageLoading fetches the full-size image and re-encodes it as PNG, so the
                     // file content matches its .png name.
-                    Stream sImg = await FFImageLoading.ImageService.Instance.LoadUrl(url: imgUrl).AsPNGStreamAsync();
+                    using Stream sImg = await FFImageLoading.ImageService.Instance.LoadUrl(url: imgUrl).AsPNGStreamAsync();
                     byte[] bArray;
                     using (var memoryStream = new MemoryStream())
                     {
@@ -301,9 +303,11 @@ namespace ralnelia.ViewModels
 
 
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
                     await HideLoaderAsync();
+                    _logService.LogError(exception: ex, loggerParameters: "ProfileCardPageModel-DownloadCardImagAsync");
+                    await DialogService.ShowAlertAsync(ex.Message, "ralneLia Card", "OK");
                 }
 
             }

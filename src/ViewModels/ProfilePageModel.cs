@@ -469,7 +469,7 @@ namespace ralnelia.ViewModels
         }
         private async Task OpenRalneliaCardAsync()
         {
-            await NavigationService.NavigateToAsync<ProfileCardPageModel>(Person.CardImageUrl);
+            await NavigationService.NavigateToAsync<ProfileCardPageModel>(Person?.CardImageUrl);
         }
 
         private async Task UploadProfileAsync()
@@ -485,7 +485,7 @@ namespace ralnelia.ViewModels
                         await DialogService.ShowAlertAsync(message: "Image type not supported", title: "Image not uploaded", "OK");
                         return;
                     }
-                    var file = await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions
+                    using var file = await CrossMedia.Current.PickPhotoAsync(new PickMediaOptions
                     {
                         PhotoSize = PhotoSize.Custom,
                         CustomPhotoSize = 90,
@@ -495,7 +495,7 @@ namespace ralnelia.ViewModels
                     if (file == null)
                         return;
 
-                    var stream = file.GetStreamWithImageRotatedForExternalStorage();
+                    using var stream = file.GetStreamWithImageRotatedForExternalStorage();
 
                     byte[] bArray;
                     using (var memoryStream = new MemoryStream())
@@ -560,8 +560,8 @@ namespace ralnelia.ViewModels
                 // Only the first name is validated. Every other field may be empty.
                 if (Validate())
                 {
-                    // The flag is cleared before the upload. If the upload fails, the edits are
-                    // still marked as saved and the leave prompt will not appear.
+                    // The flag is cleared before the upload and set again if it fails, so the
+                    // leave prompt still appears.
                     HASUNSAVEDCHANGES = false;
 
                     int BirthYearInt;
@@ -593,7 +593,10 @@ namespace ralnelia.ViewModels
             }
             catch (Exception ex)
             {
+                await HideLoaderAsync();
+                HASUNSAVEDCHANGES = true;
                 _logService.LogError(exception: ex, loggerParameters: "ProfilePageModel-SaveAsync");
+                await DialogService.ShowAlertAsync(ex.Message, "Profile", "OK");
             }
             finally
             {

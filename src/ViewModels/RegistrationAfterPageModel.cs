@@ -127,8 +127,8 @@ namespace ralnelia.ViewModels
                     PlayingStyleList = GetPlayingStyle.Select(q => q.LookupValue).ToList();
                 }
 
-                // The selections are cleared on every initialize, even when the person already has
-                // a saved playing level or mentor type.
+                // The playing level is cleared on every initialize, even when the person already
+                // has a saved one; the mentor type shows the saved one.
                 SelectedPLayingStyle = "";
 
                 if (MentorTypeList == null || !MentorTypeList.Any())
@@ -143,7 +143,7 @@ namespace ralnelia.ViewModels
                     MentorTypeList = items.ToList();
                 }
 
-                SelectedMentorType = "";
+                SelectedMentorType = Person.MentorType ?? "";
             }
             catch (Exception ex)
             {

@@ -13,6 +13,9 @@ using Host;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Rg.Plugins.Popup.Services;
+using ralnelia.ViewModels.Base;
+using ralnelia.Views;
+using Xamarin.Forms;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -157,6 +160,17 @@ namespace ralnelia.Tests
             {
                 GlobalSetting.Instance.BaseEndpoint = Api;
             }
+        }
+
+        /// <summary>Whether the view model of the page on top is busy.</summary>
+        public static bool Busy(Phone phone)
+        {
+            return phone.Loop.Invoke(() =>
+            {
+                var main = Application.Current.MainPage;
+                var navigation = (NavigationPage)(main is MainPage withMenu ? withMenu.Detail : main);
+                return ((BaseViewModel)navigation.CurrentPage.BindingContext).IsBusy;
+            });
         }
 
         /// <summary>The popup stacks (type names) that the action passed through.</summary>

@@ -18,6 +18,8 @@ namespace ralnelia.Tests
     {
         /// <summary>A 1 x 1 PNG.</summary>
         static readonly byte[] _png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAIAAACQd1PeAAAADElEQVR4nGP4z8AAAAMBAQDJ/pLvAAAAAElFTkSuQmCC");
+        /// <summary>A 2 x 2 PNG.</summary>
+        static readonly byte[] _png2 = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAIAAAACCAIAAAD91JpzAAAAEElEQVR4nGP4z8AARAwQCgAf7gP9i18U1AAAAABJRU5ErkJggg==");
         readonly Backend _backend;
 
         public ProfileTests(Backend backend)
@@ -117,6 +119,46 @@ namespace ralnelia.Tests
             Assert.Empty(phone.Errors);
         }
 
+        [Theory]
+        [InlineData("tab Profile", "Select position", "Center", "tab Updates")]
+        [InlineData("tap \"Playing Style\"", "Select first play", "Post Up", "back")]
+        public void ASaveThatCannotReachTheServerHidesTheLoaderSaysWhyAndStillAsksOnLeaving(string open, string picker, string choice, string leave)
+        {
+            using var phone = Open("Off");
+            phone.Send("tab Profile");
+            phone.Send(open);
+            phone.Send($"pick \"{picker}\" {choice}");
+            phone.Send("tap Save");
+
+            _backend.Unreachable(() => Assert.Contains("Connection refused", phone.Send("answer Save")));
+            phone.Send("answer OK");
+            Assert.Empty(PopupNavigation.Instance.PopupStack);
+            Assert.Contains("dialog confirm \"\": Save changes?", phone.Send(leave));
+            phone.Send("answer No");
+            Assert.Empty(phone.Errors);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ThePlayingStyleIsNotBusyOnceOpenedOrWhenItCannotLoad(bool reachable)
+        {
+            using var phone = Open("Bus");
+            phone.Send("tab Profile");
+
+            if (reachable)
+            {
+                phone.Send("tap \"Playing Style\"");
+            }
+            else
+            {
+                _backend.Unreachable(() => phone.Send("tap \"Playing Style\""));
+            }
+            Assert.StartsWith("page: MainPage > PersonProfileStylePage", phone.Screen());
+            Assert.False(Backend.Busy(phone));
+            Assert.Empty(phone.Errors);
+        }
+
         [Fact]
         public void TheCardIsUploadedThenDownloadedFullSizeAndSharedAsFileAndLink()
         {
@@ -144,6 +186,12 @@ namespace ralnelia.Tests
             phone.Send("tap \"Download Card\"");
             Assert.Equal(file, ((ShareFileRequest)Share.Requests.Single()).File.FullPath);
             Assert.Equal("old card", File.ReadAllText(file));
+            // A new upload is what the next download shares.
+            phone.Send("tap \"Card Options\"");
+            phone.Send("answer \"Upload Image\"");
+            phone.Send("file " + Png(_png2));
+            phone.Send("tap \"Download Card\"");
+            Assert.Equal(_png2, File.ReadAllBytes(file));
             Assert.Empty(phone.Errors);
         }
 
@@ -202,10 +250,10 @@ namespace ralnelia.Tests
             return phone;
         }
 
-        static string Png()
+        static string Png(byte[] png = null)
         {
             var file = Path.Combine(Directory.CreateTempSubdirectory("ralnelia-png").FullName, "pick.png");
-            File.WriteAllBytes(file, _png);
+            File.WriteAllBytes(file, png ?? _png);
             return file;
         }
     }

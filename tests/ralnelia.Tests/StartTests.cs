@@ -171,6 +171,7 @@ namespace ralnelia.Tests
             Assert.Contains("dialog alert " + alert, screen);
             Assert.Contains(screen.Split('\n').First(l => l.StartsWith("page: ")), phone.Send("answer OK"));
             Assert.Empty(Settings.AuthAccessToken);
+            Assert.False(Backend.Busy(phone));
         }
 
         [Fact]
@@ -229,6 +230,8 @@ namespace ralnelia.Tests
         {
             using var phone = _backend.SignedIn(_backend.NewPlayer("Gus"));
             Barrel.Current.Add("left", "over", TimeSpan.FromHours(1));
+            var card = System.IO.Path.Combine(FileSystem.CacheDirectory, "ralneliaCard.png");
+            System.IO.File.WriteAllText(card, "Gus's card");
             Settings.UpdateLoaded = true;
 
             var screen = phone.Send("menu");
@@ -239,21 +242,37 @@ namespace ralnelia.Tests
             phone.Send("menu");
             Assert.StartsWith("page: LoginPage", phone.Send("row 2"));
             Assert.False(Barrel.Current.Exists("left"));
+            Assert.False(System.IO.File.Exists(card));
             Assert.Empty(Settings.AuthAccessToken);
             Assert.False(Settings.UpdateLoaded);
             Assert.Null(OneSignal.Current.ExternalUserId);
         }
 
-        [Fact]
-        public void ARequestThatCannotReachTheServerShowsNetworkErrorPopupForASecond()
+        [Theory]
+        [InlineData("type \"Email address\" {email}; type Password secret1; tap \"Sign In\"", "LoginPage")]
+        [InlineData("tap \"Forgot password?\"; type \"Email address\" {email}; type \"New password\" secret1; type \"Confirm password\" secret1; tap Submit", "ForgotPasswordPage")]
+        public void ARequestThatCannotReachTheServerShowsNetworkErrorPopupForASecond(string commands, string page)
         {
             using var phone = _backend.NewPhone();
             _backend.Unreachable(() =>
             {
-                var screen = SignIn(phone, NewEmail(), "secret1");
+                var screen = Run(phone, commands.Replace("{email}", NewEmail()).Split("; "));
 
                 Assert.Contains("popup shown: NetworkErrorPopup\n", screen);
-                Assert.Contains("\npage: LoginPage", screen);
+                Assert.Contains("\npage: " + page, screen);
+                Assert.Empty(PopupNavigation.Instance.PopupStack);
+                Assert.Empty(phone.Errors);
+            });
+        }
+
+        [Fact]
+        public void AStartThatCannotReachTheServerOpensTheLoginPage()
+        {
+            _backend.Unreachable(() =>
+            {
+                using var phone = Phone.Start(new PhoneSettings { Api = GlobalSetting.Instance.BaseEndpoint, Data = System.IO.Directory.CreateTempSubdirectory("ralnelia-phone").FullName });
+
+                Assert.StartsWith("page: LoginPage", phone.Screen());
                 Assert.Empty(PopupNavigation.Instance.PopupStack);
             });
         }
