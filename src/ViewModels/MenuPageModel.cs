@@ -162,7 +162,7 @@ namespace ralnelia.ViewModels
             
             Barrel.Current.EmptyAll();
             // The player card downloaded for sharing is the previous user's too.
-            System.IO.File.Delete(System.IO.Path.Combine(FileSystem.CacheDirectory, "ralneliaCard.png"));
+            System.IO.File.Delete(ProfileCardPageModel.CardFile);
 
             _settingsService.AuthAccessToken = "";
             // Setting this to false makes the next session treat updates as not yet loaded.

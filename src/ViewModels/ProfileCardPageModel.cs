@@ -32,6 +32,11 @@ namespace ralnelia.ViewModels
         }
 
         #region -- Public properties --
+        /// <summary>
+        /// The card downloaded for sharing, kept under one fixed name in the cache directory.
+        /// </summary>
+        public static string CardFile => Path.Combine(FileSystem.CacheDirectory, "ralneliaCard.png");
+
         public string CardUrl
         {
             get => _cardUrl;
@@ -146,7 +151,7 @@ namespace ralnelia.ViewModels
                     var response = await _userService.GetPersonAsync();
                     CardUrl = response.CardImageUrl;
                     // The downloaded card is the old one: the next download fetches the new one.
-                    File.Delete(Path.Combine(FileSystem.CacheDirectory, "ralneliaCard.png"));
+                    File.Delete(CardFile);
                     await CachedImage.InvalidateCache(CardUrl?.Replace("thumbnail", ""), FFImageLoading.Cache.CacheType.All, true);
                     await HideLoaderAsync();
                     // The success popup appears only after the loader is hidden. On any exception
@@ -267,7 +272,7 @@ namespace ralnelia.ViewModels
                 try
                 {
                     // The card is always written to one fixed file name in the cache directory.
-                    string filename = Path.Combine(path1: FileSystem.CacheDirectory, path2: "ralneliaCard.png");
+                    string filename = CardFile;
                     // If the file already exists it is shared as it is, without downloading again.
                     // A new upload deletes it.
                     if (File.Exists(path: filename))
